@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SoundManager : MonoBehaviour
+{
+	private const int SHITEI_N = -9999999;
+
+	private const int VOL_MAX_SCR = 100;
+
+	private const int VOL_MAX_KDX = 255;
+
+	public void doPlaybgm(Dictionary<string, string> attributes)
+	{
+		this.doFadeinbgm(attributes);
+	}
+
+	public void doStopbgm(Dictionary<string, string> attributes)
+	{
+		AudioManager.gi().StopBGM();
+	}
+
+	public void doFadebgm(Dictionary<string, string> attributes)
+	{
+		int volume = -9999999;
+		int time = -9999999;
+		foreach (KeyValuePair<string, string> keyValuePair in attributes)
+		{
+			if (keyValuePair.Key == "volume")
+			{
+				volume = int.Parse(keyValuePair.Value);
+			}
+			else if (keyValuePair.Key == "time")
+			{
+				time = int.Parse(keyValuePair.Value);
+			}
+		}
+		if (volume >= 0 && volume <= 100 && time > 0)
+		{
+			AudioManager.gi().FadeBGMVolume(time, (float)volume / 100f);
+		}
+	}
+
+	public void doFadeinbgm(Dictionary<string, string> attributes)
+	{
+		string storage = string.Empty;
+		int start = 0;
+		int time = 0;
+		int volume = 40;
+		foreach (KeyValuePair<string, string> keyValuePair in attributes)
+		{
+			if (keyValuePair.Key == "storage")
+			{
+				storage = keyValuePair.Value;
+			}
+			else if (keyValuePair.Key == "start")
+			{
+				start = int.Parse(keyValuePair.Value);
+			}
+			else if (keyValuePair.Key == "time")
+			{
+				time = int.Parse(keyValuePair.Value);
+			}
+			else if (keyValuePair.Key == "volume")
+			{
+				volume = int.Parse(keyValuePair.Value);
+			}
+		}
+		AudioManager.gi().FadeInBGM(storage, start, time, (float)volume / 100f);
+	}
+
+	public void doPlayse(Dictionary<string, string> attributes)
+	{
+		string storage = string.Empty;
+		float delay = 0f;
+		float volume = 50f;
+		foreach (KeyValuePair<string, string> keyValuePair in attributes)
+		{
+			if (keyValuePair.Key == "storage")
+			{
+				storage = keyValuePair.Value;
+			}
+			else if (keyValuePair.Key == "delay")
+			{
+				delay = Mathf.Max(float.Parse(keyValuePair.Value), 0f);
+			}
+			else if (keyValuePair.Key == "volume")
+			{
+				volume = Mathf.Clamp(float.Parse(keyValuePair.Value), 0f, 100f);
+			}
+		}
+		AudioManager.gi().Play2DSE(storage, volume / 100f, delay);
+	}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+public class LabelEffect : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+	
+		AnimationClip ARTnewClip = new AnimationClip();
+
+		AnimationCurve yCurve = new AnimationCurve();
+		yCurve.AddKey(0.0F, -1.0F);
+		yCurve.AddKey(0.3F, 0.0F);
+		ARTnewClip.SetCurve("Label", typeof(Transform), "localPosition.y", yCurve );
+		
+		ARTnewClip.wrapMode = WrapMode.ClampForever;
+		
+		gameObject.AddComponent(typeof(Animation));
+		GetComponent<Animation>().AddClip(ARTnewClip,"clip");
+
+		GetComponent<Animation>().Play( "clip" );
+
+	}
+
+	public void SetLabelString( string label)
+	{
+		transform.Find("Label").GetComponent<UILabel>().text = label;
+	}
+	// Update is called once per frame
+	void Update () {
+	
+	}
+}
