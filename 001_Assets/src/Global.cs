@@ -37,6 +37,7 @@ public class Global : MonoBehaviour {
 
 	public const int	FRAMERATE_DEFAULT	= 30;
 	public const float	INV_FRAMERATE		= 1/30f;
+	public const float	scTileSize			= 10f;
 
 	public const int SCREEN_WIDTH_DEFAULT	= 1280;
 	public const int SCREEN_HEIGHT_DEFAULT	= 720;

@@ -82,7 +82,7 @@ public class EffectManager : MonoBehaviour {
 	// Texture2D から生成
 	public GameObject Shot2DByTexture(Texture2D tex,Vector3 pos,int life )
 	{
-		GameObject effect = null;
+		GameObject effect = Shot2D(Resources.Load<GameObject>("Prefab/Effect/TextureEffect"), pos);
 		GameObject texture = (GameObject)effect.transform.Find("Texture").gameObject;
 		texture.GetComponent<UITexture>().mainTexture = tex;
 		texture.transform.localScale = new Vector3( tex.width, tex.height, 1 );
@@ -99,7 +99,7 @@ public class EffectManager : MonoBehaviour {
 	// Label から生成
 	public GameObject Shot2DLabel(string str,Vector3 pos,int life = -1,float size = 20)
 	{
-		GameObject effect = null;
+		GameObject effect = Shot2D(Resources.Load<GameObject>("Prefab/Effect/LabelEffect"), pos);
 		GameObject label = (GameObject)effect.transform.FindChild("Label").gameObject;
 		label.GetComponent<UILabel>().text = str;
 		
@@ -115,7 +115,7 @@ public class EffectManager : MonoBehaviour {
 	// Label から生成
 	public GameObject Shot3DLabel(string str,Vector3 pos,Quaternion rot,int life = -1)
 	{
-		GameObject effect = null;
+		GameObject effect = Shot(Resources.Load<GameObject>("Prefab/Effect/LabelEffect"), pos, rot);
 		GameObject label = (GameObject)effect.transform.FindChild("Label").gameObject;
 		label.GetComponent<UILabel>().text = str;
 		

@@ -153,8 +153,8 @@ public partial class SettingsPanel : MenuPanel
 
 			AudioManager.gi().ApplySettingsToMixer();
 		}
-		SetSliderEnable(mPlayAudio.value,mSeVolume,mSeLabel);
-		SetSliderEnable(mPlayAudio.value,mBgmVolume,mBgmLabel);
+		Kui.SetSliderEnable(mPlayAudio.value,mSeLabel,mSeVolume);
+		Kui.SetSliderEnable(mPlayAudio.value,mBgmLabel,mBgmVolume);
 	}
 	public void OnSeValueChanged()
 	{

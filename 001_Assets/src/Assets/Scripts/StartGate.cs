@@ -46,7 +46,7 @@ public class StartGate : Gimmick
      */
     public override bool OnReceiveEventMessage(eEventMessage message)
     {
-        if (mIsShootable && message == eEventMessage.eTap &&
+        if (mIsShootable && message == eEventMessage.ToggleSwitch &&
             mpShootBalls.Count < mBallMax && mIntervalWait <= 0f)
 		{
             GameObject newObject = (GameObject)Object.Instantiate(mShootObjectOrigin,
@@ -90,7 +90,7 @@ public class StartGate : Gimmick
      * 床としても壁としても使える
      */
 	protected override bool IsCanWalkInOutLocal(eDirection dir, bool isToOut)
-	{ return dir == eDirection.eUp || dir == eDirection.eDown; }
+	{ return dir == eDirection.Forward || dir == eDirection.Back; }
 
     void OnTriggerEnter(Collider col)
     {

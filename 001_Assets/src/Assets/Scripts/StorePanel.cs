@@ -43,7 +43,7 @@ public class StorePanel : MenuPanel, Purchasing.IStoreListener {
         var extraButtonLabel = transform.Find("ExtraButton/Label").GetComponent<UILabel>();
         var extraButtonBack = transform.Find("ExtraButton/Back").GetComponent<UISprite>();
         var extraHeaderLabel = transform.Find("ExtraHeader").GetComponent<UILabel>();
-        mStoreItems[(int)eStoreItem.Extra] = new StoreItem(extraButtonLabel, extraButtonBack, extraHeaderLabel, "Extra", "com.velrefen.pitagora.extra.stage");
+        mStoreItems[(int)eStoreItem.ExtraStage] = new StoreItem(extraButtonLabel, extraButtonBack, extraHeaderLabel, "Extra", "com.velrefen.pitagora.extra.stage");
 
 
         var noAdButtonLabel = transform.Find("NoAdButton/Label").GetComponent<UILabel>();

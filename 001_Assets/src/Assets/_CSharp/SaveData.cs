@@ -103,12 +103,12 @@ public class SaveData {
 		return (mKanbanReadCounts.ContainsKey(stage_name) && 0 < mKanbanReadCounts[stage_name]);
 	}
 
-	public bool AddMovieViewCount(eMovie movie)
+	public bool AddMovieViewCount(MovieItem movie)
 	{
 		mMovieViewCounts[(int)movie]++;
 		return true;
 	}
-	public bool IsViewMovie(eMovie movie)
+	public bool IsViewMovie(MovieItem movie)
 	{
 		return mMovieViewCounts[(int)movie] > 0;
 	}
@@ -143,7 +143,7 @@ public class SaveData {
 			}
 			for (int i = 0; i < 3; ++i)
 			{
-				ret.AddMovieViewCount((eMovie)i);
+				ret.AddMovieViewCount((MovieItem)i);
 			}
             for (int i = 0; i < 2; ++i)
             {

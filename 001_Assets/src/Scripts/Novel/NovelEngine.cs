@@ -50,7 +50,7 @@ public class NovelEngine : MonoBehaviour
 	Transform mNovelPanel;
 
 	INovelEventer mpNovelEventer;
-	Dictionary<string, NovelEventCallback> mpEventCallbacks;
+	Dictionary<string, NovelEventCallback> mpEventCallbacks = new Dictionary<string, NovelEventCallback>();
 
 	private int	mDecideKeyHoldCount;
 
@@ -603,6 +603,12 @@ public class NovelEngine : MonoBehaviour
 				mLayerManager.doFreeimage(dictAttributes);
 				return true;
 			}
+
+			if (CommandName == "layopt")
+			{
+				mLayerManager.doLayopt(dictAttributes);
+				return true;
+			}
 			
 			if (CommandName == "cm")
 			{
@@ -613,6 +619,16 @@ public class NovelEngine : MonoBehaviour
 			if (CommandName == "windowvisible")
 			{
 				mMessageManager.doWindowvisible(dictAttributes);
+				return true;
+			}
+			else if (CommandName == "current")
+			{
+				mMessageManager.doCurrent(dictAttributes);
+				return true;
+			}
+			else if (CommandName == "position")
+			{
+				mMessageManager.doPosition(dictAttributes);
 				return true;
 			}
 

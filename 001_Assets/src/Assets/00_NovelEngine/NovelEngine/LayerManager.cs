@@ -468,7 +468,7 @@ public class LayerManager : MonoBehaviour
 					if(attributes.ContainsKey("alpha"))
 					{
 						l.alpha = int.Parse(attributes["alpha"]);
-						TweenAlpha.Begin(l.layer.gameObject, Util.Sec(time), l.alpha);
+						TweenAlpha.Begin(l.layer.gameObject, Util.Sec(time), Util.Normal(l.alpha));
 					}
 				}
 				if( l.next != null )
@@ -482,7 +482,7 @@ public class LayerManager : MonoBehaviour
 					if(attributes.ContainsKey("alpha"))
 					{
 						l.alpha = int.Parse(attributes["alpha"]);
-						TweenAlpha.Begin(l.next.gameObject, Util.Sec(time), l.alpha);
+						TweenAlpha.Begin(l.next.gameObject, Util.Sec(time), Util.Normal(l.alpha));
 					}
 				}
 			}

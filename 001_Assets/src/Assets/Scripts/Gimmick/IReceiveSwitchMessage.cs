@@ -1,0 +1,5 @@
+// スイッチなどからのイベントメッセージを受け取る
+public interface IReceiveSwitchMessage
+{
+	bool OnReceiveEventMessage(eEventMessage message);
+}

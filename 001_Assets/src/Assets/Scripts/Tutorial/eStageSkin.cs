@@ -1,0 +1,8 @@
+// ステージの見た目
+public enum eStageSkin
+{
+	eFirst,
+	eSecond,
+	eThird,
+	eForth,
+}
