@@ -32,6 +32,7 @@ public static class MyLocalize
 				}
 			}
 			mDics[lang] = dic;
+			Debug.LogFormat("Localize: {0} keys loaded ({1})", dic.Count, lang);
 		}
 		return true;
 	}
