@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -38,5 +39,25 @@ public class BootTests : GameTest
 		OpenFirstScene();
 		Frames(70);
 		Assert.Equal("Title", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void BootReadsKanbanAndPapyrusInfoWithoutError()
+	{
+		OpenFirstScene();
+		var g = Global.gi();
+		Assert.Equal(5, g.GetKanbanNum());
+		Assert.Equal("IntroCurve", g.GetKanbanStageName(0));
+		Assert.Equal("flipflop", g.GetKanbanStageName(4));
+		Assert.True(g.IsExistKanban("Layer2Lobby"));
+		Assert.False(g.IsExistKanban("IntroBox"));
+		var stages = Enumerable.Range(0, StageList.GetProductStageNum()).Select(StageList.GetStageID);
+		Assert.Equal(24, stages.Count(g.IsExistPapyrus));
+		g.saveData.AddHasPapyrus(ePapyrusName.Papyrus1, 2);
+		Assert.True(g.IsHasPapyrus("BoxHill"));
+		Assert.False(g.IsHasPapyrus("Stage3"));
+		Frames(1);
+		Assert.Empty(Errors());
+		Assert.DoesNotContain(HostHook.LogLines, l => l.StartsWith("Warning"));
 	}
 }

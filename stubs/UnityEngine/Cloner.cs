@@ -20,7 +20,7 @@ namespace UnityEngine
 			Func<object, object> remap = v => v != null && map.TryGetValue(v, out object m) ? m : v;
 			foreach (var (from, to) in pairs)
 			{
-				CopyFields(from, to, remap);
+				CopyFields(from, to, remap, 0);
 				to.CopyFrom(from);
 			}
 			root.transform.position = position ?? src.transform.position;
@@ -94,30 +94,44 @@ namespace UnityEngine
 
 		static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
 
-		static void CopyFields(Component from, Component to, Func<object, object> remap)
+		static readonly MethodInfo sShallow = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+		static bool Plain(Type t) { return t.IsPrimitive || t.IsEnum || t == typeof(string) || t.Assembly == sStubs; }
+
+		// [Serializable] なゲームのクラスは Unity と同じく中身ごと写す
+		static bool Deep(Type t) { return !Plain(t) && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System"); }
+
+		static void CopyFields(object from, object to, Func<object, object> remap, int depth)
 		{
 			bool stub = from.GetType().Assembly == sStubs;
 			foreach (FieldInfo f in Fields(from.GetType()))
 			{
 				if (f.IsInitOnly) continue;
 				object v = f.GetValue(from);
-				Type ft = f.FieldType;
-				if (v is Array a)
-				{
-					var n = Array.CreateInstance(ft.GetElementType() ?? typeof(object), a.Length);
-					for (int i = 0; i < a.Length; i++) n.SetValue(remap(a.GetValue(i)), i);
-					v = n;
-				}
-				else if (v != null && IsList(ft))
-				{
-					var n = (IList)Activator.CreateInstance(ft);
-					foreach (object x in (IList)v) n.Add(remap(x));
-					v = n;
-				}
-				else if (v == null || v is string || ft.IsValueType || v is Object) v = remap(v);
-				else if (!stub && !ft.IsDefined(typeof(SerializableAttribute), false)) continue;
-				f.SetValue(to, v);
+				if (stub || v == null || v is Array || IsList(v.GetType()) || Plain(v.GetType()) || Deep(v.GetType()))
+					f.SetValue(to, Copy(v, remap, depth));
 			}
+		}
+
+		static object Copy(object v, Func<object, object> remap, int depth)
+		{
+			if (v is Object) return remap(v);
+			if (v is Array a)
+			{
+				Array n = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+				for (int i = 0; i < a.Length; i++) n.SetValue(Copy(a.GetValue(i), remap, depth), i);
+				return n;
+			}
+			if (v != null && IsList(v.GetType()))
+			{
+				var n = (IList)Activator.CreateInstance(v.GetType());
+				foreach (object x in (IList)v) n.Add(Copy(x, remap, depth));
+				return n;
+			}
+			if (v == null || depth > 7 || !Deep(v.GetType())) return v;
+			object c = sShallow.Invoke(v, null);
+			CopyFields(v, c, remap, depth + 1);
+			return c;
 		}
 	}
 }

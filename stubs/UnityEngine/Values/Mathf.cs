@@ -28,6 +28,7 @@ namespace UnityEngine
 		}
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Sin(float f) { return (float)Math.Sin(f); }
+		public static float Tan(float f) { return (float)Math.Tan(f); }
 		public static float Exp(float f) { return (float)Math.Exp(f); }
 		public static float Log10(float f) { return (float)Math.Log10(f); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }

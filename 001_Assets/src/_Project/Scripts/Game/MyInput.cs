@@ -8,7 +8,7 @@ public class MyInput : MonoBehaviour
 	int mFrame = -1;
 	bool mIsTouch;
 	bool mIsTouchDown;
-	int mTouchDownUsedFrame = -10;	// UIボタンがタッチを使ったフレーム
+	bool mIsTouchDownUsed;	// UIボタンが今のタッチを使った (離すまで)
 	bool mIsTwoTouch;
 	Vector2 mTouch0, mTouch1;
 	Vector2 mPanMove;
@@ -41,6 +41,10 @@ public class MyInput : MonoBehaviour
 		bool isTouch = Input.touchCount > 0 || Input.GetMouseButton(0);
 		mIsTouchDown = isTouch && !mIsTouch;
 		mIsTouch = isTouch;
+		if (!isTouch)
+		{
+			mIsTouchDownUsed = false;
+		}
 
 		// 2本指: 中点の移動と指の間隔の比
 		bool isTwo = Input.touchCount >= 2;
@@ -86,16 +90,16 @@ public class MyInput : MonoBehaviour
 		return mIsTouch;
 	}
 
-	// UIボタンが使ったタッチ(このフレームか直前のフレームの間に押された)は数えない
+	// UIボタンが使ったタッチは数えない
 	public bool IsTouchDown()
 	{
 		Refresh();
-		return mIsTouchDown && mTouchDownUsedFrame < mFrame - 1;
+		return mIsTouchDown && !mIsTouchDownUsed;
 	}
 
 	public void SetTouchDownUsed()
 	{
-		mTouchDownUsedFrame = Time.frameCount;
+		mIsTouchDownUsed = true;
 	}
 
 	public bool IsTwoTouch()
