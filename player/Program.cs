@@ -16,6 +16,7 @@ public static class Program
 		HostHook.Reset(Path.Combine(AppContext.BaseDirectory, "Resources"), saveDir);
 		Console.WriteLine("save folder: " + saveDir + (File.Exists(Path.Combine(saveDir, "save", "save.dat")) ? "" : " (no save yet)"));
 		UnityEngine.SceneManagement.SceneManager.LoadScene("AppEntry");
+		HostHook.RunFrame();	// the load takes effect at the end of the frame
 		new GameObject("AppEntry").AddComponent<AppEntry>();
 		HostHook.RunFrames(frames);
 		HostHook.Quit();

@@ -9,6 +9,7 @@ public class BootTests : GameTest
 	static void OpenFirstScene()
 	{
 		SceneManager.LoadScene("AppEntry");
+		Frames(1);
 		new GameObject("AppEntry").AddComponent<AppEntry>();
 	}
 

@@ -39,7 +39,7 @@ public class NovelTests : GameTest
 		return label.text.Replace("\r", "");
 	}
 
-	// The image layers' textures under NovelPanel, by depth (-layer)
+	// The textures of the image layers (copies of NovelUITexture)
 	static UITexture[] Layers()
 	{
 		return UnityEngine.Object.FindObjectsOfType<UITexture>().Where(t => t.transform.parent.name.StartsWith("NovelUITexture")).ToArray();

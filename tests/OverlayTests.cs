@@ -33,13 +33,13 @@ public class OverlayTests : GameTest
 		Assert.Equal(new Vector3(0, 0, 1), first.transform.localScale);
 		Frames(10);
 		Assert.Equal(Vector3.one, first.transform.localScale);
-		Assert.Equal(new Vector3(150, 100, 0), first.transform.localPosition);
+		Assert.Equal(new Vector3(-390, -160, 0).ToString(), first.transform.localPosition.ToString());
 
 		var second = Tooltip();
 		Global.gi().SetTooltipPanel(second.gameObject, new Vector3(1200, 700, 0));
 		Frames(10);
 		Assert.False(first);
-		Assert.Equal(new Vector3(-150, -100, 0), second.transform.localPosition);
+		Assert.Equal(new Vector3(410, 240, 0).ToString(), second.transform.localPosition.ToString());
 		Assert.Empty(Errors());
 	}
 

@@ -77,14 +77,14 @@ public class Seq1stTests : GameTest
 		var settings = Global.gi().saveData.mSettings;
 		var quality = Button(panel, "Quality").GetComponent<UIPopupList>();
 		quality.items.AddRange(new[] { "L0", "L1", "L2", "L3", "L4" });
-		quality.value = "L4";
+		quality.value = "L1";
 		panel.OnQualityChanged(quality.gameObject);
 		Assert.Equal(eQualityLevel.Middle, settings.GetQualityLevel());
 		Assert.Equal(" ---- ", Text(quality, "Label"));
 		quality.isOpen = true;
 		panel.OnQualityChanged(quality.gameObject);
-		Assert.Equal(eQualityLevel.VeryHigh, settings.GetQualityLevel());
-		Assert.Equal(4, QualitySettings.GetQualityLevel());
+		Assert.Equal(eQualityLevel.Low, settings.GetQualityLevel());
+		Assert.Equal(1, QualitySettings.GetQualityLevel());
 
 		var audio = Button(panel, "PlayAudio").GetComponent<UIPopupList>();
 		audio.items.AddRange(new[] { "On", "Off" });

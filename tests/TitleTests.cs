@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -13,14 +12,12 @@ public class TitleTests : GameTest
 		Add<UIToggle>(panel.transform, "PlayAudio");
 		panel.mpPlayer = Add<Animator>(root.transform, "Player/HumanModel").transform.parent;
 		Add<OnPressCaller>(panel.transform, "TapArea").mpReceiver = panel;
-		panel.InitCacheField();
-		root.SetActive(true);
-		Frames(1);
+		UiPartsTests.Load(root);
 		return panel.transform.Find("TapArea").gameObject;
 	}
 
 	[Fact]
-	public void TitleShowsTheSavedAudioSettingAndATapGoesToTheOpening()
+	public void TitleShowsTheSavedAudioSettingAndATapGoesOnceToTheOpening()
 	{
 		var tap = Title();
 		Assert.True(GameObject.Find("PlayAudio").GetComponent<UIToggle>().value);

@@ -1,4 +1,4 @@
-// The host's hook into the Unity stand-in (not Unity's): a fresh world, frames, input for the next frames, quit, the log.
+// Stand-in for the Unity player that drives the engine, which cannot run here: the host's own hook (not Unity's) for a fresh world, frames, input, quit and the log.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,6 +18,7 @@ namespace UnityEngine
 			IsDebugBuild = false;
 			Application.persistentDataPath = persistentDataPath;
 			Application.targetFrameRate = 30;
+			QualitySettings.SetQualityLevel(0);
 			Resources.sRoot = resourcesPath;
 			Resources.sCache.Clear();
 		}

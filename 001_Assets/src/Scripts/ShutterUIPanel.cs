@@ -279,7 +279,7 @@ public class ShutterUIPanel : MenuPanel
         }
         else
         {
-            if (MyInput.gi().IsTouchDown())
+            if (MyInput.gi().IsTouchDownAny())
             {
                 if (PlayerController.gi().IsPlayerState(PlayerController.ePlayerState.Idle)
                 || (PlayerController.gi().IsPlayerState(PlayerController.ePlayerState.Walking)

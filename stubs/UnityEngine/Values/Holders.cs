@@ -1,4 +1,4 @@
-// Stand-in for Unity's AudioSource, ParticleSystem and Rigidbody, which cannot run here: holders that keep what is set; nothing is played or simulated.
+// Stand-in for Unity's AudioSource, ParticleSystem, Rigidbody and Gizmos, which cannot run here: holders that keep what is set; nothing is played, simulated or drawn.
 namespace UnityEngine
 {
 	public class AudioSource : Behaviour

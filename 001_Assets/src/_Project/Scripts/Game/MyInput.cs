@@ -97,6 +97,13 @@ public class MyInput : MonoBehaviour
 		return mIsTouchDown && !mIsTouchDownUsed;
 	}
 
+	// UIボタンが使ったタッチも数える (ShutterUIPanelの四隅のボタンは自分で押されてからつかむ・調べる)
+	public bool IsTouchDownAny()
+	{
+		Refresh();
+		return mIsTouchDown;
+	}
+
 	public void SetTouchDownUsed()
 	{
 		mIsTouchDownUsed = true;
