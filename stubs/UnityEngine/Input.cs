@@ -54,8 +54,6 @@ namespace UnityEngine
 		public static bool GetButtonDown(string name) { return sButtonsNow.Contains(name) && !sButtonsPrev.Contains(name); }
 		public static float GetAxisRaw(string name) { return sAxes.TryGetValue(name, out float v) ? v : 0f; }
 		public static bool GetMouseButton(int button) { return button == 0 && sMouseNow; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && sMouseNow && !sMousePrev; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && !sMouseNow && sMousePrev; }
 		public static Vector3 mousePosition { get { return sMouse; } }
 		public static int touchCount { get { return sTouchPos.Length; } }
 		public static Touch GetTouch(int index) { return new Touch { position = sTouchPos[index] }; }

@@ -61,11 +61,6 @@ namespace UnityEngine
 			return c;
 		}
 
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null) routine.mDone = true;
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in World.sRoutines) if (c.mOwner == this) c.mDone = true;

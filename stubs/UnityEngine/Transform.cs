@@ -88,8 +88,6 @@ namespace UnityEngine
 		}
 
 		public Transform root { get { return mParent == null ? this : mParent.root; } }
-		public int childCount { get { return mChildren.Count; } }
-		public Transform GetChild(int index) { return mChildren[index]; }
 
 		public Transform Find(string path)
 		{

@@ -22,9 +22,6 @@ namespace UnityEngine
 			float v;
 			return mParams.TryGetValue(StringToHash(name), out v) ? v : 0f;
 		}
-		// A trigger set and not yet consumed (nothing consumes it here).
-		public bool GetBool(string name) { return GetFloat(name) != 0f; }
-		public bool GetBool(int id) { float v; return mParams.TryGetValue(id, out v) && v != 0f; }
 	}
 
 	public struct AnimatorStateInfo

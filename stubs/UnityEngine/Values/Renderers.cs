@@ -13,7 +13,6 @@ namespace UnityEngine
 		public Material(Material source) { mColors = new Dictionary<string, Color>(source.mColors); mainTexture = source.mainTexture; name = source.name; }
 
 		public void SetColor(string name, Color color) { mColors[name] = color; }
-		public Color GetColor(string name) { Color c; return mColors.TryGetValue(name, out c) ? c : Color.black; }
 	}
 
 	public class Mesh : Object { }
