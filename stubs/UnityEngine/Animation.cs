@@ -98,7 +98,7 @@ namespace UnityEngine
 				s.time += dt;
 				Sample(s);
 				WrapMode w = s.clip.wrapMode;
-				if (s.time >= s.length && w != WrapMode.Loop && w != WrapMode.PingPong && w != WrapMode.ClampForever)
+				if (s.time >= s.length && w != WrapMode.Loop && w != WrapMode.ClampForever)
 				{
 					s.enabled = false;
 					s.time = 0f;
@@ -112,7 +112,6 @@ namespace UnityEngine
 			WrapMode w = s.clip.wrapMode;
 			if (len <= 0f) t = 0f;
 			else if (w == WrapMode.Loop) t %= len;
-			else if (w == WrapMode.PingPong) t = len - Math.Abs(t % (2f * len) - len);
 			else t = Math.Min(t, len);
 			foreach (var c in s.clip.mCurves)
 			{

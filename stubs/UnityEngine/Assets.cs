@@ -1,4 +1,4 @@
-// Stand-in for Unity's asset types, which cannot run here: what Resources read from the file (text and bytes, PNG size, WAV length); nothing is drawn or played.
+// Stand-in for Unity's asset types, which cannot run here: what Resources read from the file (text and bytes, PNG size); nothing is drawn or played.
 namespace UnityEngine
 {
 	public class TextAsset : Object
@@ -24,8 +24,5 @@ namespace UnityEngine
 		}
 	}
 
-	public class AudioClip : Object
-	{
-		public float length { get; internal set; }
-	}
+	public class AudioClip : Object { }
 }

@@ -47,12 +47,7 @@ namespace UnityEngine
 			if (kind == typeof(TextAsset)) return new TextAsset { mBytes = b };
 			if (kind == typeof(Texture2D))
 				return new Texture2D(b.Length >= 24 ? BE(b, 16) : 0, b.Length >= 24 ? BE(b, 20) : 0);
-			// WAV: バイト/秒 と data の大きさから長さ
-			float length = 0f;
-			int rate = b.Length >= 32 ? BitConverter.ToInt32(b, 28) : 0;
-			for (int i = 12, size; i + 8 <= b.Length && (size = BitConverter.ToInt32(b, i + 4)) >= 0; i += 8 + size)
-				if (b[i] == 'd' && b[i + 1] == 'a' && b[i + 2] == 't' && b[i + 3] == 'a' && rate > 0) { length = (float)size / rate; break; }
-			return new AudioClip { length = length };
+			return new AudioClip();
 		}
 
 		static int BE(byte[] b, int i) { return (b[i] << 24) | (b[i + 1] << 16) | (b[i + 2] << 8) | b[i + 3]; }

@@ -21,7 +21,6 @@ namespace UnityEngine
 		static int sLevel;
 		public static int GetQualityLevel() { return sLevel; }
 		public static void SetQualityLevel(int index) { sLevel = index; }
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { sLevel = index; }
 	}
 
 	public static class Screen

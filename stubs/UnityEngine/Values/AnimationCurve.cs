@@ -15,8 +15,8 @@ namespace UnityEngine
 	{
 		List<Keyframe> mKeys = new List<Keyframe>();
 
-		public WrapMode preWrapMode = WrapMode.ClampForever;
-		public WrapMode postWrapMode = WrapMode.ClampForever;
+		// SoldanexAnim の Set*WrapMode が書くだけ (呼ぶ者はない): 両端は常に止まる
+		public WrapMode preWrapMode, postWrapMode;
 
 		public AnimationCurve(params Keyframe[] keys) { foreach (var k in keys) AddKey(k); }
 
@@ -68,10 +68,8 @@ namespace UnityEngine
 		{
 			int c = mKeys.Count;
 			if (c == 0) return 0f;
-			float t0 = mKeys[0].time, t1 = mKeys[c - 1].time, len = t1 - t0;
+			float t0 = mKeys[0].time, t1 = mKeys[c - 1].time;
 			if (c == 1) return mKeys[0].value;
-			if (time < t0) time = Wrap(preWrapMode, time, t0, len);
-			else if (time > t1) time = Wrap(postWrapMode, time, t0, len);
 			if (time <= t0) return mKeys[0].value;
 			if (time >= t1) return mKeys[c - 1].value;
 			int i = 1;
@@ -80,16 +78,6 @@ namespace UnityEngine
 			float dt = b.time - a.time, s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
 			return (2f * s3 - 3f * s2 + 1f) * a.value + (s3 - 2f * s2 + s) * dt * a.outTangent
 				+ (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * dt * b.inTangent;
-		}
-
-		static float Wrap(WrapMode mode, float time, float t0, float len)
-		{
-			if (len <= 0f) return t0;
-			float r = (time - t0) % len;
-			if (r < 0f) r += len;
-			if (mode == WrapMode.Loop) return t0 + r;
-			if (mode == WrapMode.PingPong) return ((int)Math.Floor((time - t0) / len) & 1) == 0 ? t0 + r : t0 + len - r;
-			return time;
 		}
 	}
 }

@@ -14,11 +14,11 @@ namespace UnityEngine
 
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+	public enum WrapMode { Once = 1, Loop = 2, ClampForever = 8 }
 
 	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-	public enum LightShadows { None, Hard, Soft }
+	public enum LightShadows { None, Hard }
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public class SerializeField : Attribute { }
