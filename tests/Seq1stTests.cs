@@ -12,19 +12,23 @@ public class Seq1stTests : GameTest
 		Frames(1);
 		var root = Root("Seq1stPanel");
 		var t = root.transform;
+		var panel = root.AddComponent<Seq1stPanel>();
 		foreach (var n in new[] { "Language", "LanguageHeader", "PlayAudio", "PlayAudioHeader", "Quality", "QualityHeader", "CanChange", "PrivilegeHeader", "PrivilegeInput" })
 			Add<NGUIComponent>(t, n);
-		Add<UIInput>(t, "PrivilegeInput");
-		Add<UIPopupList>(t, "Quality");
-		Add<UILabel>(t, "Quality/Label");
-		Add<UIPopupList>(t, "PlayAudio");
-		Add<UILabel>(t, "PlayAudio/Label");
+		Add<UIInput>(t, "PrivilegeInput").onChange.Add(new EventDelegate(panel, "OnValueChangedPrivilege"));
+		foreach (var n in new[] { "Language", "Quality", "PlayAudio" })
+		{
+			var popup = Add<UIPopupList>(t, n);
+			Add<UILabel>(t, n + "/Label");
+			var change = new EventDelegate(panel, "On" + n + "Changed");
+			change.parameters[0] = new EventDelegate.Parameter(popup.gameObject, null);
+			popup.onChange.Add(change);
+		}
 		var decide = Add<OnPressCaller>(t, "DecideButton");
 		Add<UILabel>(t, "DecideButton/Label");
 		var apply = Add<OnPressCaller>(t, "PrivilegeApply");
 		Add<UISprite>(t, "PrivilegeApply/Back");
 		Add<UILabel>(t, "PrivilegeApply/Label");
-		var panel = root.AddComponent<Seq1stPanel>();
 		root.AddComponent<NGUIPanelManager>().mPointControlls = new[] { decide, apply };
 		panel.InitCacheField();
 		root.SetActive(true);
@@ -77,20 +81,18 @@ public class Seq1stTests : GameTest
 		var settings = Global.gi().saveData.mSettings;
 		var quality = Button(panel, "Quality").GetComponent<UIPopupList>();
 		quality.items.AddRange(new[] { "L0", "L1", "L2", "L3", "L4" });
-		quality.value = "L1";
-		panel.OnQualityChanged(quality.gameObject);
+		quality.value = "L0";
 		Assert.Equal(eQualityLevel.Middle, settings.GetQualityLevel());
 		Assert.Equal(" ---- ", Text(quality, "Label"));
 		quality.isOpen = true;
-		panel.OnQualityChanged(quality.gameObject);
+		quality.value = "L1";
 		Assert.Equal(eQualityLevel.Low, settings.GetQualityLevel());
 		Assert.Equal(1, QualitySettings.GetQualityLevel());
 
 		var audio = Button(panel, "PlayAudio").GetComponent<UIPopupList>();
 		audio.items.AddRange(new[] { "On", "Off" });
-		audio.value = "Off";
 		audio.isOpen = true;
-		panel.OnPlayAudioChanged(audio.gameObject);
+		audio.value = "Off";
 		Assert.False(settings.playAudio_);
 	}
 
@@ -100,8 +102,9 @@ public class Seq1stTests : GameTest
 		var panel = Seq1st();
 		var input = panel.transform.Find("PrivilegeInput").GetComponent<UIInput>();
 		var dialog = Global.gi().GetDialogPanel();
-		input.value = "1234567";
-		panel.OnValueChangedPrivilege();
+		input.value = "ABCD1234";
+		Assert.Equal(Color.white, panel.transform.Find("PrivilegeApply/Label").GetComponent<UILabel>().color);
+		input.value = "ABCD123";
 		Assert.Equal(Color.gray, panel.transform.Find("PrivilegeApply/Label").GetComponent<UILabel>().color);
 		Press(Button(panel, "PrivilegeApply"));
 		Frames(5);
@@ -117,8 +120,6 @@ public class Seq1stTests : GameTest
 		var input = panel.transform.Find("PrivilegeInput").GetComponent<UIInput>();
 		var dialog = Global.gi().GetDialogPanel();
 		input.value = "ABCD1234";
-		panel.OnValueChangedPrivilege();
-		Assert.Equal(Color.white, panel.transform.Find("PrivilegeApply/Label").GetComponent<UILabel>().color);
 		Press(Button(panel, "PrivilegeApply"));
 		Frames(5);
 		Assert.True(dialog.nguiPanelManager.IsVisible());

@@ -6,7 +6,7 @@ using Xunit;
 public class StageMenuTests : GameTest
 {
 	// The Menu scene: the stage list in its scroll panel, the menu buttons, the dialog and the three sub-panels
-	static StageMenuPanel Menu()
+	internal static StageMenuPanel Menu()
 	{
 		var root = Root("Menu");
 		var menu = UiPartsTests.Panel<StageMenuPanel>(root.transform, "StageMenuPanel", "CollectionButton", "StoreButton", "SettingsButton", "TowerButton");

@@ -15,7 +15,7 @@ public class StoreTests : GameTest
 			Add<UISprite>(store.transform, n + "Button/Back");
 		}
 		foreach (string n in new[] { "ExtraHeader", "NoAdHeader" }) Add<UILabel>(store.transform, n);
-		Add<UIInput>(store.transform, "PrivilegeInput");
+		Add<UIInput>(store.transform, "PrivilegeInput").onChange.Add(new EventDelegate(store, "OnValueChangedPrivilege"));
 		foreach (string n in new[] { "PanelHeader", "AllEnabled", "BackGround" }) Add<Transform>(store.transform, n);
 		return store;
 	}
@@ -41,7 +41,7 @@ public class StoreTests : GameTest
 	}
 
 	[Fact]
-	public void AStoreWithoutPricesOffersNothingAndShowsAnOwnedItemSoldOut()
+	public void AStoreWithoutPricesOffersNothingShowsAnOwnedItemSoldOutAndChecksTheCodeLength()
 	{
 		Global.gi().saveData.EnableItem(eStoreItem.NoAd);
 		var store = Store();
@@ -54,6 +54,12 @@ public class StoreTests : GameTest
 		Frames(5);
 		Assert.Null(GameObject.Find("YesNoDialogPanel"));
 		Assert.False(Global.gi().saveData.HasItem(eStoreItem.ExtraStage));
+
+		var input = store.transform.Find("PrivilegeInput").GetComponent<UIInput>();
+		input.value = "ABCD123";
+		Assert.Equal(Color.gray, store.transform.Find("PrivilegeButton/Label").GetComponent<UILabel>().color);
+		input.value = "ABCD1234";
+		Assert.Equal(Color.white, store.transform.Find("PrivilegeButton/Label").GetComponent<UILabel>().color);
 		Assert.Empty(Errors());
 	}
 

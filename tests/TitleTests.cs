@@ -9,7 +9,10 @@ public class TitleTests : GameTest
 	{
 		var root = Root("Title");
 		var panel = Add<TitlePanel>(root.transform, "TitlePanel");
-		Add<UIToggle>(panel.transform, "PlayAudio");
+		var toggle = Add<UIToggle>(panel.transform, "PlayAudio");
+		var change = new EventDelegate(panel, "OnPlayAudioChanged");
+		change.parameters[0] = new EventDelegate.Parameter(toggle, "value");
+		toggle.onChange.Add(change);
 		panel.mpPlayer = Add<Animator>(root.transform, "Player/HumanModel").transform.parent;
 		Add<OnPressCaller>(panel.transform, "TapArea").mpReceiver = panel;
 		UiPartsTests.Load(root);
@@ -42,10 +45,9 @@ public class TitleTests : GameTest
 	public void TheAudioToggleWritesTheSettingAndMutesTheMusic()
 	{
 		Title();
-		var panel = Object.FindObjectOfType<TitlePanel>();
 		var bgm = AudioManager.gi().GetComponent<AudioSource>();
 		Assert.True(bgm.volume > 0f);
-		panel.OnPlayAudioChanged(false);
+		GameObject.Find("PlayAudio").GetComponent<UIToggle>().value = false;
 		Assert.False(Global.gi().saveData.mSettings.playAudio_);
 		Assert.Equal(0f, bgm.volume);
 	}
