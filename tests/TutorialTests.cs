@@ -42,6 +42,36 @@ public class TutorialTests : GameTest
 		Assert.Empty(Errors());
 	}
 
+	// Two fingers put down, moved up by `up` pixels and apart by `apart`, then lifted
+	static void TwoFingers(float up, float apart)
+	{
+		HostHook.SetTouches(new Vector2(600, 360), new Vector2(680, 360));
+		Frames(1);
+		HostHook.SetTouches(new Vector2(600 - apart, 360 + up), new Vector2(680 + apart, 360 + up));
+		Frames(1);
+		HostHook.SetTouches();
+		Frames(1);
+	}
+
+	[Fact]
+	public void ATwoFingerDragAndAPinchCompleteThePanAndZoomTutorialsWhichDoNotComeBack()
+	{
+		for (var item = TutorialItem.Walk; item < TutorialItem.CameraPan; item++) Global.gi().saveData.SuccessTutorial(item);
+		GameObject root = Play("IntroBurstBar");
+		Assert.Equal(LC.Label("CameraPan_Header"), Header(root));
+		TwoFingers(72, 0);
+		Assert.True(Global.gi().saveData.IsTutorialSuccess(TutorialItem.CameraPan));
+		Frames(100);
+		Assert.Equal(LC.Label("CameraZoom_Header"), Header(root));
+		TwoFingers(72, 0);
+		Assert.False(Global.gi().saveData.IsTutorialSuccess(TutorialItem.CameraZoom));
+		TwoFingers(0, 40);
+		Assert.True(Global.gi().saveData.IsTutorialSuccess(TutorialItem.CameraZoom));
+		Assert.Empty(Errors());
+		HostHook.Reset(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources"), mSaveDir);
+		Assert.False(Shown(Play("Stage3")));
+	}
+
 	[Fact]
 	public void LearnedTutorialsAreSkippedUnlearnedOnesOfEarlierStagesComeBackAndUnknownButtonsHide()
 	{

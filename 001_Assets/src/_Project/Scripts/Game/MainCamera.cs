@@ -196,6 +196,10 @@ public class MainCamera : MonoBehaviour
 		if (rate > 0f)
 		{
 			mAimDistance = Mathf.Clamp(mAimDistance / rate, DISTANCE_MIN, DISTANCE_MAX);
+			if (rate != 1f)
+			{
+				TutorialPanel.gi().TrySuccessTutorial(TutorialItem.CameraZoom);
+			}
 		}
 	}
 
@@ -205,6 +209,10 @@ public class MainCamera : MonoBehaviour
 		Vector3 right = mAimRotation * Vector3.right;
 		Vector3 up = mAimRotation * Vector3.up;
 		mPanOffset -= (right * delta.x + up * delta.y) * mAimDistance;
+		if (delta.sqrMagnitude > 0f)
+		{
+			TutorialPanel.gi().TrySuccessTutorial(TutorialItem.CameraPan);
+		}
 	}
 
 	public void SetAimDistance(float distance)
