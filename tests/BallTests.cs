@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -21,11 +22,11 @@ public class BallTests : GameTest
 		var ball = BallMode(3);
 		Assert.True(PlayerController.gi().IsPlayerState(PlayerController.ePlayerState.Ball));
 		Assert.True(ball.enabled);
-		Assert.True(GameObject.Find("LTA").GetComponent<OnPressCaller>().IsVisible());
-		Press(GameObject.Find("LTA"));
+		Assert.True(GameObject.Find("RBA").GetComponent<OnPressCaller>().IsVisible());
+		Press(GameObject.Find("RBA"));
 		Frames(10);
 		Assert.True(ball.transform.position.x > 5f);
-		Assert.False(GameObject.Find("LTA").GetComponent<OnPressCaller>().IsVisible());
+		Assert.False(GameObject.Find("RBA").GetComponent<OnPressCaller>().IsVisible());
 		Press(GameObject.Find("ModeButton"));
 		Frames(2);
 		var player = PlayerController.gi().transform;
@@ -33,6 +34,37 @@ public class BallTests : GameTest
 		Assert.False(ball.enabled);
 		Assert.Equal(PlayerController.GetPlaneLandedPosition(ball.mLandPlane), player.position);
 		Assert.Equal(1f, player.forward.x, 3);
+		Assert.Empty(Errors());
+	}
+
+	// The ball's motion as the stage camera shows it (along its right and up) goes toward the arrow's corner; the box, on the
+	// screen's right of the player, shows on RB alone
+	[Fact]
+	public void EachCornerArrowRollsTheBallItsWayOnScreenAndABoxShowsOnTheCornerOfItsSide()
+	{
+		var root = FieldTests.Stage("ballblock_easy", Vector3.zero);
+		FieldTests.Ground(root, 0, 2, 0, 0);
+		FieldTests.Cube<Box>(root, 2, 1, 0);
+		root.SetActive(true);
+		Frames(2);
+		Transform player = PlayerController.gi().transform, cam = MainCamera.gi().transform;
+		string[] corners = { "RT", "LT", "LB", "RB" };
+		foreach (string c in corners)
+		{
+			Press(GameObject.Find("ModeButton"));
+			Frames(2);
+			Vector3 from = player.position, arrow = GameObject.Find(c).transform.localPosition;
+			Press(GameObject.Find(c + "A"));
+			Frames(3);
+			Vector3 d = player.position - from;
+			Assert.True(Vector3.Dot(d, cam.right) * arrow.x + Vector3.Dot(d, cam.up) * arrow.y > 0f, c);
+			Press(GameObject.Find("ModeButton"));
+			Frames(2);
+		}
+		FieldTests.Tap(1, 0);
+		Frames(20);
+		Assert.Equal(new[] { "RB" }, corners.Where(c => GameObject.Find(c).GetComponent<OnPressCaller>().IsVisible()));
+		Assert.True(GameObject.Find("RB").transform.Find("Icon").GetComponent<UITexture>().enabled);
 		Assert.Empty(Errors());
 	}
 
@@ -66,7 +98,7 @@ public class BallTests : GameTest
 		Frames(20);
 		Press(GameObject.Find("ModeButton"));
 		Frames(2);
-		Press(GameObject.Find("RBA"));
+		Press(GameObject.Find("LTA"));
 		bool respawning = false;
 		for (int i = 0; i < 60 && !PlayerController.gi().IsStateIdle(); i++)
 		{

@@ -57,6 +57,7 @@ public class FieldTests : GameTest
 			foreach (string n in new[] { "Back", "Hand", "ArrowI", "ArrowO" }) Add<UISprite>(corner, n);
 			Add<UITexture>(corner, "Icon");
 			Add<UISprite>(Button(shutter, "CornerButton/" + c + "A").transform, "Back");
+			foreach (string n in new[] { c, c + "A" }) Add<OnPressCaller>(shutter.transform, "CornerButton/" + n).mFirstVisible = false;
 		}
 		Add<UITexture>(Button(shutter, "ModeButton").transform, "Icon");
 		game.mpShutterUI = shutter;
@@ -251,8 +252,8 @@ public class FieldTests : GameTest
 		root.SetActive(true);
 		Frames(2);
 		var player = PlayerController.gi();
-		Assert.True(GameObject.Find("LT").GetComponent<OnPressCaller>().IsVisible());
-		CornerTouch("LT", 0.2f);
+		Assert.True(GameObject.Find("RB").GetComponent<OnPressCaller>().IsVisible());
+		CornerTouch("RB", 0.2f);
 		Assert.Same(box, player.GetGrabGimmick());
 		Frames(40);
 		Assert.Null(player.GetGrabGimmick());

@@ -20,7 +20,7 @@ public class KanbanPapyrusTests : GameTest
 		kanban.mIsUseAsExtraOpenKey = extraKey;
 		root.SetActive(true);
 		Frames(2);
-		FieldTests.CornerTouch("LT", 0f);
+		FieldTests.CornerTouch("RB", 0f);
 		return kanban;
 	}
 

@@ -1,11 +1,11 @@
 using UnityEngine;
 
-// グリッド上の4方向 (+Y軸まわりの回転順、(d + 2) % 4 が逆向き)
+// グリッド上の4方向 (上から見て反時計回り、(d + 2) % 4 が逆向き)
 public enum eDirection {
     Forward,
-    Right,
-    Back,
     Left,
+    Back,
+    Right,
     Length, // 方向なし
     wrong,  // グリッド方向を持たないベクトル
 }

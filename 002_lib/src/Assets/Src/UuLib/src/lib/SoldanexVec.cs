@@ -20,7 +20,7 @@ public struct Point2D {
 
 public static class SoldanexVec {
     static readonly Vector3[] sDirectionXZ = {
-        new Vector3(0f, 0f, 1f), new Vector3(1f, 0f, 0f), new Vector3(0f, 0f, -1f), new Vector3(-1f, 0f, 0f),
+        new Vector3(0f, 0f, 1f), new Vector3(-1f, 0f, 0f), new Vector3(0f, 0f, -1f), new Vector3(1f, 0f, 0f),
     };
 
     public static void LocalAllIdentity(Transform t) {
