@@ -12,11 +12,15 @@ public class EndingTests : GameTest
 		c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(c, value);
 	}
 
-	// The ending stage: EndingLevel with its camera places and materials; the player walks into its trigger
+	// The ending stage: EndingLevel with its camera places, materials and trigger (the tile beside the player); the player walks into it
 	static GameObject EndingStage()
 	{
 		GameObject root = PauseTests.PauseStage("EndingLevel");
 		var ending = (TransCacheBehaviour)Add<Transform>(root.transform, "EndingLevel").gameObject.AddComponent(typeof(Global).Assembly.GetType("EndingLevel"));
+		ending.transform.position = new Vector3(10f, 10f, 0f);
+		var trigger = ending.gameObject.AddComponent<BoxCollider>();
+		trigger.isTrigger = true;
+		trigger.size = Vector3.one * 10f;
 		Transform places = Add<Transform>(ending.transform, "CameraPos");
 		Add<Transform>(places, "Goal").position = new Vector3(0, 50, -50);
 		Add<Transform>(places, "Gate").position = new Vector3(50, 50, -50);
@@ -24,7 +28,7 @@ public class EndingTests : GameTest
 		foreach (string m in new[] { "mpSharedCubeMat", "mpSharedCubeBottomMat", "mpSharedCurveMat", "mpSharedTerrainMat" }) Set(ending, m, new Material());
 		root.SetActive(true);
 		Frames(2);
-		ending.SendMessage("OnTriggerEnter", PlayerController.gi().GetComponent<Collider>());
+		FieldTests.Tap(1, 0);
 		return root;
 	}
 

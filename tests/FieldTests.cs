@@ -121,6 +121,7 @@ public class FieldTests : GameTest
 	{
 		var b = Add<Ball>(parent, "Ball");
 		b.gameObject.AddComponent<Collider>();
+		b.gameObject.AddComponent<Rigidbody>();
 		b.gameObject.AddComponent<TrailRenderer>();
 		b.tag = "Chara";
 		b.transform.position = pos;
@@ -222,7 +223,7 @@ public class FieldTests : GameTest
 	}
 
 	[Fact]
-	public void RoutesGoAroundABoxAndUpAHillButNotAcrossAGap()
+	public void RoutesGoAroundABoxAndOverAHillButNotAcrossAGap()
 	{
 		var root = Stage("ballblock_easy", new Vector3(0, 0, 1));
 		Ground(root, 0, 2, 0, 2);
@@ -240,6 +241,13 @@ public class FieldTests : GameTest
 		Assert.Equal(new[] { At(2, 0, 0), At(3, 1, 0), At(4, 1, 0) }, route);
 		Assert.False(FieldManager.gi().IsCanWalkTo(At(2, 0, 2), At(4, 0, 2), out route));
 		Assert.False(FieldManager.gi().IsCanWalkTo(At(1, 0, 1), At(1, 1, 1), out route));
+		Tap(3, 0);
+		Frames(60);
+		Assert.Equal(new Vector3(30f, 15f, 0f), PlayerController.gi().transform.position);
+		Tap(4, 0);
+		Frames(30);
+		Assert.Equal(new Vector3(40f, 20f, 0f), PlayerController.gi().transform.position);
+		Assert.Empty(Errors());
 	}
 
 	[Fact]

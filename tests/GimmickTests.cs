@@ -18,18 +18,23 @@ public class GimmickTests : GameTest
 		Add<Animator>(t.transform, model);
 		t.gameObject.AddComponent<AudioSource>();
 		if (t is Goal) Add<ParticleSystem>(t.transform, "LightUp");
+		else if (!(t is LandSwitch)) Trigger(t, t is Catapult ? 5f : 10f);
 		t.InitCacheField();
 		return t;
+	}
+
+	// The gimmick's trigger box: its tile; a catapult's only the tile's lower half, so that a falling ball enters it on reaching the catapult's middle, where Shoot looks for it
+	static void Trigger(Component t, float height)
+	{
+		var box = t.gameObject.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(10f, height, 10f);
+		box.center = new Vector3(0f, height / 2f - 5f, 0f);
 	}
 
 	static Ball[] Shots()
 	{
 		return Object.FindObjectsOfType<Ball>().Where(b => !b.GetComponent<PlayerController>()).ToArray();
-	}
-
-	static void Enter(Component trigger, Component ball)
-	{
-		trigger.SendMessage("OnTriggerEnter", ball.GetComponent<Collider>());
 	}
 
 	static int GoalBar()
@@ -46,35 +51,31 @@ public class GimmickTests : GameTest
 	}
 
 	[Fact]
-	public void BallsThroughTheBackOfAGatePowerTheGoalWhichClearsTheStageForTheNext()
+	public void ABallOnASwitchMakesAGateShootBallsThatACurveTurnsIntoTheBackOfAGateWhichPowersTheGoalThatClearsTheStage()
 	{
 		var root = Stage(0, 0);
-		FieldTests.Ground(root, 1, 2, 0, 0);
-		var goal = Thing<Goal>(root, 2, 1, 0);
+		FieldTests.Ground(root, 0, 3, 0, 4);
+		var goal = Thing<Goal>(root, 1, 1, 0);
 		goal.mGoalPowerEffect = goal.mGoalInEffectOrigin = FieldTests.Fx();
 		goal.mpSharedCubeMat = goal.mpSharedCubeBottomMat = goal.mpSharedCurveMat = new Material();
-		var gate = Thing<StartGate>(root, 5, 1, 5);
-		gate.mGatePowerEffect = FieldTests.Fx();
-		var ball = FieldTests.NewBall(root.transform, gate.transform.position - gate.transform.forward * 5f);
-		ball.SetPassiveMove(true);
+		var shooter = Thing<StartGate>(root, 0, 1, 2);
+		shooter.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+		shooter.mShootObjectOrigin = FieldTests.NewBall(Root("Prefabs").transform, Vector3.zero).gameObject;
+		Thing<LandSwitch>(root, 3, 1, 0).mEventReceiver = shooter;
+		Thing<Curve>(root, 3, 1, 2);
+		Thing<StartGate>(root, 3, 1, 4).mGatePowerEffect = FieldTests.Fx();
+		FieldTests.NewBall(root.transform, new Vector3(30f, 40f, 0f));
 		root.SetActive(true);
-		Frames(2);
-		Enter(gate, ball);
-		Enter(gate, PlayerController.gi());
-		Frames(1);
+		Frames(50);
+		Assert.Contains(Shots(), b => b.transform.position.x == 30f && b.transform.position.z > 25f);
+		Assert.Equal(8, GoalBar());
+		Frames(5);
 		Assert.InRange(GoalBar(), 310, 315);
-		Enter(gate, ball);
-		FieldTests.Tap(2, 0);
+		FieldTests.Tap(1, 0);
+		Frames(20);
+		Assert.Equal(new Vector3(10f, 10f, 0f), PlayerController.gi().transform.position);
+		Assert.True(PlayerController.gi().IsStateIdle());
 		Frames(40);
-		Assert.Equal(new Vector3(20f, 10f, 0f), PlayerController.gi().transform.position);
-		Assert.True(PlayerController.gi().IsStateIdle());
-		ball.transform.position += gate.transform.forward * 10f;
-		Enter(gate, ball);
-		Frames(1);
-		Assert.True(PlayerController.gi().IsStateIdle());
-		ball.transform.position -= gate.transform.forward * 10f;
-		Enter(gate, ball);
-		Frames(1);
 		Assert.True(PlayerController.gi().IsPlayerState(PlayerController.ePlayerState.Goal));
 		Frames(200);
 		Assert.Equal("tenbinpath", SceneManager.GetActiveScene().name);
@@ -108,15 +109,13 @@ public class GimmickTests : GameTest
 	public void AnElevatorHoldsABallStillThenLetsItOutTwoTilesUp()
 	{
 		var root = Stage(0, 0);
-		FieldTests.Ground(root, 2, 2, 0, 0);
+		FieldTests.Ground(root, 1, 2, 0, 0);
 		for (int z = 1; z <= 3; z++) FieldTests.Cube<Plane>(root, 2, 1, z);
 		var lift = Thing<Elevator>(root, 2, 1, 0, "Plates/Plate0");
-		var ball = FieldTests.NewBall(root.transform, new Vector3(18f, 10f, 0f));
+		var ball = FieldTests.NewBall(root.transform, new Vector3(10f, 10f, 0f));
 		ball.SetMoveVector(new Vector3(0.7f, 0f, 0f));
 		root.SetActive(true);
-		Frames(2);
-		Enter(lift, ball);
-		Frames(40);
+		Frames(10);
 		Assert.True(ball.IsPassiveMove());
 		Assert.Equal(new Vector3(20f, 15f, 0f), ball.transform.position);
 		Assert.Equal(new Vector3(0.7f, 0f, 0f), ball.GetMoveVector());
@@ -133,13 +132,8 @@ public class GimmickTests : GameTest
 		FieldTests.Ground(root, 0, 0, 0, 0);
 		var target = FieldTests.Cube<Plane>(root, 0, 4, 2);
 		var cat = Thing<Catapult>(root, 0, 1, 0);
-		var ball = FieldTests.NewBall(root.transform, cat.transform.position);
-		ball.SetPassiveMove(true);
+		var ball = FieldTests.NewBall(root.transform, cat.transform.position + Vector3.up * 20f);
 		root.SetActive(true);
-		Frames(2);
-		ball.SetMoveVector(-Vector3.up);
-		Enter(cat, ball);
-		ball.SetPassiveMove(false);
 		Land(ball);
 		Assert.Same(target, ball.mLandPlane);
 		Assert.Equal(50f, ball.transform.position.y);
@@ -151,7 +145,6 @@ public class GimmickTests : GameTest
 		var root = Stage(0, 0);
 		var target = FieldTests.Cube<Plane>(root, 0, 1, 2);
 		var bar = Thing<BurstBar>(root, 0, 1, 0);
-		bar.gameObject.AddComponent<Collider>().isTrigger = true;
 		bar.mTargetY = 10;
 		bar.mTargetZ = 20;
 		bar.mTargetYBuff = 10;
@@ -175,7 +168,6 @@ public class GimmickTests : GameTest
 		var ball = FieldTests.NewBall(root.transform, new Vector3(0f, 10f, 0f));
 		ball.SetMoveVector(new Vector3(0.7f, 0f, 0f));
 		root.SetActive(true);
-		Enter(curve, ball);
 		Frames(20);
 		Assert.Equal(10f, ball.transform.position.x, 3);
 		Assert.True(ball.transform.position.z > 5f);

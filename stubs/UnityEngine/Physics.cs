@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics queries, which cannot run here: each collider is an axis-aligned box at its transform's position, its lossy scale the size; nothing moves or collides.
+// Stand-in for Unity's physics queries and trigger messages, which cannot run here: each collider is an axis-aligned box at its transform's position, its lossy scale the size (a BoxCollider's centre and size scaled by it); nothing moves or collides.
 using System;
 using System.Collections.Generic;
 
@@ -10,11 +10,19 @@ namespace UnityEngine
 
 		internal void Box(out Vector3 min, out Vector3 max)
 		{
-			Vector3 p = transform.position, s = transform.lossyScale;
+			var box = this as BoxCollider;
+			Vector3 p = box != null ? transform.TransformPoint(box.center) : transform.position;
+			Vector3 s = box != null ? Vector3.Scale(transform.lossyScale, box.size) : transform.lossyScale;
 			var h = new Vector3(Math.Abs(s.x) / 2f, Math.Abs(s.y) / 2f, Math.Abs(s.z) / 2f);
 			min = p - h;
 			max = p + h;
 		}
+	}
+
+	// 中心と大きさはローカル座標 (拡大を掛ける)
+	public class BoxCollider : Collider
+	{
+		public Vector3 center, size = Vector3.one;
 	}
 
 	public class Collider2D : Collider { }
@@ -46,6 +54,47 @@ namespace UnityEngine
 
 		static float At(Vector3 v, int i) { return i == 0 ? v.x : i == 1 ? v.y : v.z; }
 
+		// 重なっているトリガーの組 (面が触れているだけのものは含まない)
+		static HashSet<(Collider, Collider)> sOverlaps = new HashSet<(Collider, Collider)>();
+
+		static bool HasRigidbody(Collider c)
+		{
+			for (Transform t = c.transform; t != null; t = t.parent) if (t.GetComponent<Rigidbody>() != null) return true;
+			return false;
+		}
+
+		static bool Overlap(Collider a, Collider b)
+		{
+			a.Box(out Vector3 amin, out Vector3 amax);
+			b.Box(out Vector3 bmin, out Vector3 bmax);
+			for (int i = 0; i < 3; i++) if (At(amin, i) >= At(bmax, i) || At(bmin, i) >= At(amax, i)) return false;
+			return true;
+		}
+
+		// 物理ステップ毎: 重なり始めた組に OnTriggerEnter、離れた組に OnTriggerExit (無効・破棄になったものには送らない)
+		internal static void SendTriggers()
+		{
+			List<Collider> live = Colliders<Collider>(AllLayers, QueryTriggerInteraction.Collide).FindAll(c => !(c is Collider2D));
+			var now = new HashSet<(Collider, Collider)>();
+			for (int i = 0; i < live.Count; i++)
+				for (int j = i + 1; j < live.Count; j++)
+				{
+					Collider a = live[i], b = live[j];
+					if ((a.isTrigger || b.isTrigger) && (HasRigidbody(a) || HasRigidbody(b)) && Overlap(a, b)) now.Add((a, b));
+				}
+			foreach (var p in now)
+				if (!sOverlaps.Contains(p)) Send(p, "OnTriggerEnter");
+			foreach (var p in sOverlaps)
+				if (!now.Contains(p) && live.Contains(p.Item1) && live.Contains(p.Item2)) Send(p, "OnTriggerExit");
+			sOverlaps = now;
+		}
+
+		static void Send((Collider a, Collider b) p, string message)
+		{
+			p.a.gameObject.SendMessage(message, p.b, SendMessageOptions.DontRequireReceiver);
+			p.b.gameObject.SendMessage(message, p.a, SendMessageOptions.DontRequireReceiver);
+		}
+
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask, queryTriggerInteraction);
@@ -61,12 +110,10 @@ namespace UnityEngine
 			{
 				if (c is Collider2D) continue;
 				c.Box(out Vector3 min, out Vector3 max);
-				float t0 = 0f, t1 = maxDistance;
-				bool inside = true;
+				float t0 = float.NegativeInfinity, t1 = maxDistance;
 				for (int i = 0; i < 3 && t0 <= t1; i++)
 				{
 					float oi = At(o, i), di = At(d, i);
-					if (oi < At(min, i) || oi > At(max, i)) inside = false;
 					if (Math.Abs(di) < 1e-8f)
 					{
 						if (oi < At(min, i) || oi > At(max, i)) t1 = -1f;
@@ -76,8 +123,8 @@ namespace UnityEngine
 					t0 = Math.Max(t0, Math.Min(a, b));
 					t1 = Math.Min(t1, Math.Max(a, b));
 				}
-				// 内側から出る光線は当たらない (Unity と同じ)
-				if (t0 <= t1 && !inside) hits.Add(new RaycastHit { collider = c, point = o + d * t0, distance = t0 });
+				// 内側から出る光線、面から外へ向かう光線は当たらない (Unity と同じ)。面から内へ向かう光線は距離 0 で当たる
+				if (t0 >= 0f && t0 <= t1) hits.Add(new RaycastHit { collider = c, point = o + d * t0, distance = t0 });
 			}
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 			return hits.ToArray();

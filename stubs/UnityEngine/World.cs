@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop, which cannot run here: the scene's objects, the frame order, destroys and scene changes.
+// Stand-in for Unity's player loop, which cannot run here: the scene's objects, the frame order (each physics step ends with the trigger messages), destroys and scene changes.
 using System;
 using System.Collections.Generic;
 
@@ -116,6 +116,7 @@ namespace UnityEngine
 			{
 				sFixedTime += fixedDelta;
 				Send("FixedUpdate");
+				Physics.SendTriggers();
 			}
 			sInFixed = false;
 			Send("Update");
