@@ -62,7 +62,6 @@ public class UIToggle : MonoBehaviour
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	public bool startsActive;
 	bool mValue;
-	bool mStarted;
 
 	public bool value
 	{
@@ -73,7 +72,6 @@ public class UIToggle : MonoBehaviour
 	// NGUI と同じく、開始前の変化では呼ばず、開始時に値を startsActive にして onChange を一度呼ぶ
 	void Start()
 	{
-		mStarted = true;
 		mValue = startsActive;
 		EventDelegate.Execute(onChange);
 	}
@@ -84,7 +82,6 @@ public class UISlider : MonoBehaviour
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	public Transform thumb;
 	float mValue;
-	bool mStarted;
 
 	public float value
 	{
@@ -95,7 +92,6 @@ public class UISlider : MonoBehaviour
 	// NGUI と同じく、開始前の変化では呼ばず、開始時に onChange を一度呼ぶ
 	void Start()
 	{
-		mStarted = true;
 		EventDelegate.Execute(onChange);
 	}
 }
