@@ -109,11 +109,16 @@ public class GimmickTests : GameTest
 	public void AnElevatorHoldsABallStillThenLetsItOutTwoTilesUp()
 	{
 		var root = Stage(0, 0);
-		FieldTests.Ground(root, 1, 2, 0, 0);
+		FieldTests.Ground(root, -1, 2, 0, 0);
 		for (int z = 1; z <= 3; z++) FieldTests.Cube<Plane>(root, 2, 1, z);
 		var lift = Thing<Elevator>(root, 2, 1, 0, "Plates/Plate0");
 		var ball = FieldTests.NewBall(root.transform, new Vector3(10f, 10f, 0f));
 		ball.SetMoveVector(new Vector3(0.7f, 0f, 0f));
+		// two more come in while the first is carried up, the third while the second still waits
+		var second = FieldTests.NewBall(Add<Transform>(root.transform, "Second"), new Vector3(0f, 10f, 0f));
+		var third = FieldTests.NewBall(Add<Transform>(root.transform, "Third"), new Vector3(-10f, 10f, 0f));
+		second.SetMoveVector(new Vector3(0.7f, 0f, 0f));
+		third.SetMoveVector(new Vector3(0.7f, 0f, 0f));
 		root.SetActive(true);
 		Frames(10);
 		Assert.True(ball.IsPassiveMove());
@@ -123,6 +128,8 @@ public class GimmickTests : GameTest
 		Assert.Equal(FieldTests.At(2, 1, 2), ball.mLandPlane);
 		Assert.Equal(20f, ball.transform.position.y);
 		Assert.Equal(0.7f, ball.GetMoveVector().z, 3);
+		Land(second);
+		Assert.Equal(FieldTests.At(2, 1, 2), second.mLandPlane);
 	}
 
 	[Fact]

@@ -51,6 +51,14 @@ public class LibraryTests : GameTest
 		Color back = SoldanexColor.HSVtoRGB(h, s, v);
 		Assert.Equal((c.r, c.g, c.b), (back.r, back.g, back.b), new ColorNear());
 		Assert.Equal(0.3f, SoldanexColor.GetColorWithAlpha(Color.red, new Color(0, 0, 0, 0.3f)).a);
+
+		// two channels at the top, and red on top with blue over green, keep their hue in 0..360
+		SoldanexColor.RGBtoHSV(new Color(1f, 1f, 0f), out h, out s, out v);
+		Assert.Equal(60f, h, 3);
+		SoldanexColor.RGBtoHSV(new Color(1f, 0f, 0.5f), out h, out s, out v);
+		Assert.Equal(330f, h, 3);
+		back = SoldanexColor.HSVtoRGB(360f, 1f, 1f);
+		Assert.Equal((1f, 0f, 0f), (back.r, back.g, back.b), new ColorNear());
 	}
 
 	class ColorNear : System.Collections.Generic.IEqualityComparer<(float, float, float)>
@@ -73,11 +81,23 @@ public class LibraryTests : GameTest
 		SoldanexAnim.AddKeyFrame(curve, 0f, 0f, eIPType.eLinear);
 		SoldanexAnim.AddKeyFrame(curve, 1f, 10f, eIPType.eLinear);
 		Assert.Equal(5f, curve.Evaluate(0.5f), 3);
+		SoldanexAnim.AddKeyFrame(curve, 3f, 20f, eIPType.eParabola, 0.5f);
+		Assert.Equal(13.75f, curve.Evaluate(2f), 3);
 
 		SoldanexAnim.PlayClip(go, new AnimationClip { name = "Hop" });
 		SoldanexAnim.PlayClip(go, new AnimationClip { name = "Hop" });
 		Assert.Equal("Hop", SoldanexAnim.GetClip(go.GetComponent<Animation>(), 1).name);
 		Assert.Equal("Hop" + Time.frameCount, SoldanexAnim.GetClip(go.GetComponent<Animation>(), 2).name);
+
+		// the hop and the loop scale play on the legacy Animation
+		var hop = new GameObject("Hop");
+		SoldanexAnim.PlayClip(hop, SoldanexAnim.GetHopClip(hop));
+		var pulse = new GameObject("Pulse");
+		SoldanexAnim.PlayClip(pulse, SoldanexAnim.GetLoopScale(pulse.transform, 2f, 1f));
+		Frames(15);
+		Assert.Equal(10f, hop.transform.localPosition.y);
+		Assert.Equal(2f, pulse.transform.localScale.x, 3);
+		Assert.Empty(Errors());
 	}
 
 	[Fact]
@@ -87,6 +107,8 @@ public class LibraryTests : GameTest
 		Directory.CreateDirectory(mSaveDir);
 		using (var fs = File.Create(path)) new BinaryFormatter().Serialize(fs, new[] { 1, 2, 3 });
 		Assert.Equal(new[] { 1, 2, 3 }, (int[])SoldanexAst.LoadSerializeFile(path));
+		using (var fs = File.Create(path)) new BinaryFormatter().Serialize(fs, new System.Collections.ArrayList { 1 });
+		Assert.Throws<System.Runtime.Serialization.SerializationException>(() => SoldanexAst.LoadSerializeFile(path));
 		Assert.Null(SoldanexAst.TryLoadSerializeResource<StageHint>("StageHint/None"));
 		Assert.Equal("Credit", SoldanexAst.SafeLoad<TextAsset>("Localization/Text/Common/Credit").name);
 	}

@@ -81,11 +81,11 @@ public class NovelTests : GameTest
 	[Fact]
 	public void MacrosPassAttributesByPercentAndStarAndTempVariablesFillTf()
 	{
-		Play("T4Macro", "[macro name=pic]\n[image *]\n[endmacro]\n[macro name=pic2]\n[image storage=%st layer=%ly]\n[endmacro]\n"
-			+ "[settempvariable tex=Texture/Novel/TheEnd]\n[pic storage=Texture/Novel/TheEnd layer=1]\n[pic2 st=Texture/Novel/TheEnd ly=2]\n[image storage=&tf.tex layer=3]\n[l]\n");
+		Play("T4Macro", "[macro name=pic]\n[image *]\n[endmacro]\n[macro name=pic2]\n[image storage=%st layer=%ly]\n[endmacro]\n[macro name=pic3]\n[image storage=%st *]\n[endmacro]\n"
+			+ "[settempvariable tex=Texture/Novel/TheEnd]\n[pic storage=Texture/Novel/TheEnd layer=1]\n[pic2 st=Texture/Novel/TheEnd ly=2]\n[image storage=&tf.tex layer=3]\n[pic3 st=Texture/Novel/TheEnd layer=4]\n[l]\n");
 		Frames(5);
 		UITexture[] layers = Layers();
-		Assert.Equal(new[] { -1f, -2f, -3f }, layers.Select(t => t.transform.localPosition.z).OrderByDescending(z => z));
+		Assert.Equal(new[] { -1f, -2f, -3f, -4f }, layers.Select(t => t.transform.localPosition.z).OrderByDescending(z => z));
 		Assert.All(layers, t => Assert.Equal("TheEnd", t.mainTexture.name));
 		Assert.Empty(Errors());
 	}
@@ -108,7 +108,7 @@ public class NovelTests : GameTest
 	[Fact]
 	public void WaitHoldsTheScriptForItsTimeUnlessDecideSkipsIt()
 	{
-		UILabel label = Play("T4Wait", "[cm]\n[wait time=60]\nあと[l]\n[cm]\n[wait time=60]\nさいご[l]\n");
+		UILabel label = Play("T4Wait", "[cm]\n[wait time=60]\nあと[l]\n[cm]\n[wait time=60]\nさいご[l]\n[cm]\n[wait time=60 canskip=false]\nおわり[l]\n");
 		Frames(50);
 		Assert.Equal("", Text(label));
 		Frames(30);
@@ -118,6 +118,26 @@ public class NovelTests : GameTest
 		Assert.Equal("", Text(label));
 		Decide();
 		Assert.Equal("さいご\n", Text(label));
+
+		// a wait that can't be skipped holds even while Decide is held down
+		Frames(1);
+		Decide();
+		Frames(2);
+		HostHook.SetButton("Decide", true);
+		Frames(20);
+		HostHook.SetButton("Decide", false);
+		Assert.Equal("", Text(label));
+		Frames(60);
+		Assert.Equal("おわり\n", Text(label));
+	}
+
+	[Fact]
+	public void MessageTagsTakeAStrayLayerABadSpeedAnEmptyTagAndTagsSideBySide()
+	{
+		UILabel label = Play("T4Tags", "[cm]\n[current layer=1]\n[delay speed=fast]\n[]\n[keycolor]強調[endcolor][keycolor]次[endcolor]\n[l]\n");
+		Frames(40);
+		Assert.Equal("[ffcc33]強調[-][ffcc33]次\n", Text(label));
+		Assert.Equal(new[] { "Error: Command or macro \"\" is not defined." }, Errors());
 	}
 
 	[Fact]
@@ -133,6 +153,27 @@ public class NovelTests : GameTest
 		Assert.Equal(128 / 255f, tex.alpha, 3);
 		Frames(20);
 		Assert.Empty(Layers());
+		Assert.Empty(Errors());
+	}
+
+	static (Rect, int) Flip(UITexture t)
+	{
+		return (t.uvRect, Mathf.RoundToInt(t.transform.localRotation.eulerAngles.y));
+	}
+
+	[Fact]
+	public void ImagesFlipAsAskedAndTheBackLayerIsFreedByItsName()
+	{
+		Play("T4Flip", "[image storage=Texture/Novel/TheEnd layer=1 fliplr=true]\n[image storage=Texture/Novel/TheEnd layer=2 flipud=true]\n"
+			+ "[image storage=Texture/Novel/TheEnd layer=3 fliplr=true flipud=true]\n[image  storage=Texture/Novel/TheEnd layer=back]\n[wait time=5]\n[freeimage layer=back]\n[l]\n");
+		Frames(3);
+		Assert.Equal(4, Layers().Length);
+		Frames(10);
+		UITexture[] layers = Layers().OrderByDescending(t => t.transform.localPosition.z).ToArray();
+		Assert.Equal(3, layers.Length);
+		Assert.Equal((new Rect(0, 0, 1, 1), 180), Flip(layers[0]));
+		Assert.Equal((new Rect(0, 1, 1, -1), 0), Flip(layers[1]));
+		Assert.Equal((new Rect(0, 1, 1, -1), 180), Flip(layers[2]));
 		Assert.Empty(Errors());
 	}
 

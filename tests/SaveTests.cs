@@ -49,6 +49,12 @@ public class SaveTests : GameTest
 		Assert.Equal(eQualityLevel.High, back.mSettings.GetQualityLevel());
 		Assert.Equal(3, Global.gi().GetNovelPathReadCounts("EndingScr"));
 		Assert.Empty(Errors());
+
+		// a broken save is left unread: the boot goes on with a new one
+		File.WriteAllBytes(Path.Combine(mSaveDir, "save", "save.dat"), new byte[] { 1, 2, 3 });
+		back = Reboot();
+		Assert.False(back.IsClearLevel("IntroCurve"));
+		Assert.Equal(5, Global.gi().GetKanbanNum());
 	}
 
 	[Fact]
@@ -102,6 +108,11 @@ public class SaveTests : GameTest
 		Assert.Equal("A-11", StageList.GetStageViewName(10));
 		Assert.Equal("B-1", StageList.GetStageViewName(11));
 		Assert.Equal("C-1", StageList.GetStageViewName(22));
+		Assert.Equal("C-10", StageList.GetStageViewName(31));
+		Assert.Equal("Ex-1", StageList.GetStageViewName(32));
+		Assert.Equal("D-1", StageList.GetStageViewName(33));
+		Assert.Equal("D-13", StageList.GetStageViewName(45));
+		Assert.Equal("Ex-2", StageList.GetStageViewName(46));
 		Assert.Equal(eStageSkin.eFirst, StageList.GetStageSkin(10));
 		Assert.Equal(eStageSkin.eSecond, StageList.GetStageSkin(11));
 		Assert.Equal(eStageSkin.eThird, StageList.GetStageSkin(22));

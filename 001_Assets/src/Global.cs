@@ -482,12 +482,18 @@ public class Global : MonoBehaviour {
 			mSaveData = new SaveData();
 		}
 		if (File.Exists (cSaveFile)) {
-			using (var fs = File.Open (cSaveFile, FileMode.Open)) {
-				var  es = new EncryptionStream(fs);
-				BinaryFormatter bf = new BinaryFormatter ();
-				mSaveData = (SaveData)bf.Deserialize (es); // direct restore
+			try {
+				using (var fs = File.Open (cSaveFile, FileMode.Open)) {
+					var  es = new EncryptionStream(fs);
+					BinaryFormatter bf = new BinaryFormatter ();
+					bf.Binder = new SoldanexSerializationBinder ();
+					mSaveData = (SaveData)bf.Deserialize (es); // direct restore
 
-				if (Debug.isDebugBuild) Debug.Log ("Load SaveData saved at: " + mSaveData.mTimeStamp.ToString());
+					if (Debug.isDebugBuild) Debug.Log ("Load SaveData saved at: " + mSaveData.mTimeStamp.ToString());
+				}
+			} catch (System.Exception e) {
+				// 壊れたセーブは読まず、新しいセーブデータで始める
+				Debug.LogException (e);
 			}
 		}
 	}
@@ -887,7 +893,7 @@ public class Global : MonoBehaviour {
 
 	public bool IsExistKanban(string stage_name)
 	{
-		return mKanbanPathes.ContainsKey(stage_name) && (mKanbanPathes[stage_name] != null);
+		return mKanbanPathes.ContainsKey(stage_name) && !string.IsNullOrEmpty(mKanbanPathes[stage_name]);
 	}
 
 	public bool IsReadKanban(string stage_name)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy Animation, which cannot run here: a playing state moves on with game time and writes its clip's curves into the transform.
+// Stand-in for Unity's legacy Animation, which cannot run here: a playing state moves on with game time and writes its clip's curves into the transform; a clip made at runtime takes curves only when marked legacy.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,8 +26,14 @@ namespace UnityEngine
 			}
 		}
 
+		// 実行中に曲線を置けるのはレガシーのクリップだけ (Unity と同じく、ほかは拒んでエラーを出す)
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
 		{
+			if (!legacy)
+			{
+				Debug.LogError("AnimationClip.SetCurve: a clip made at runtime must be marked legacy");
+				return;
+			}
 			mCurves.RemoveAll(c => c.path == relativePath && c.property == propertyName);
 			if (curve != null) mCurves.Add((relativePath, propertyName, curve));
 		}

@@ -25,6 +25,7 @@ public partial class StageMenuPanel : MenuPanel
 
 	float mTapValue;
 	bool mIsScrollCancel;
+	bool mIsChangingPanel;	// パネル切り替え中は次の切り替えを受けない
 
 	public override bool InitCacheField ()
 	{
@@ -189,7 +190,7 @@ public partial class StageMenuPanel : MenuPanel
 
 	bool IsCanChangeTo(MenuPanel panel)
 	{
-		return panel != mCurrentPanel;
+		return panel != mCurrentPanel && !mIsChangingPanel;
 	}
 
 	void ChangeToPanel(MenuPanel panel)
@@ -199,6 +200,7 @@ public partial class StageMenuPanel : MenuPanel
 
 	IEnumerator ChangeToPanel_IE(MenuPanel panel)
 	{
+		mIsChangingPanel = true;
 		AudioManager.gi().PlayDecideSE();
 		bool isEnable = (mCurrentPanel == null);
 		if (isEnable)
@@ -223,5 +225,6 @@ public partial class StageMenuPanel : MenuPanel
 		}
 
 		mCurrentPanel = panel;
+		mIsChangingPanel = false;
 	}
 }

@@ -6,6 +6,7 @@ public class LabelEffect : MonoBehaviour {
 	void Start () {
 	
 		AnimationClip ARTnewClip = new AnimationClip();
+		ARTnewClip.legacy = true;
 
 		AnimationCurve yCurve = new AnimationCurve();
 		yCurve.AddKey(0.0F, -1.0F);

@@ -25,6 +25,6 @@ public class MyAd : MonoBehaviour {
 	}
 	
 	void OnDestroy() {
-		mBanner.Hide ();
+		mBanner.Destroy ();
 	}
 }

@@ -21,7 +21,7 @@ public class EncryptionStream : Stream
 		int readCount = stream.Read(buffer, offset, count);
 		if (count > 0)
 		{
-			for (int i = offset; i < offset + count; i++)
+			for (int i = offset; i < offset + readCount; i++)
 			{
 				buffer[i] = (byte)((int)buffer[i] ^ KEY);
 			}
@@ -31,14 +31,15 @@ public class EncryptionStream : Stream
 
 	public override void Write(byte[] buffer, int offset, int count)
 	{
+		byte[] data = new byte[count];	// 呼び出し元のバッファは書き換えない
 		if (count > 0)
 		{
 			for (int i = offset; i < offset + count; i++)
 			{
-				buffer[i] = (byte)((int)buffer[i] ^ KEY);
+				data[i - offset] = (byte)((int)buffer[i] ^ KEY);
 			}
 		}
-		stream.Write(buffer, offset, count);
+		stream.Write(data, 0, count);
 	}
 
 	// Implement - Stream interface proxy

@@ -236,14 +236,14 @@ public class NovelEngine : MonoBehaviour
 		bool isSkipInput = (mDecideKeyHoldCount == 1 || mDecideKeyHoldCount > 10 || MyInput.gi().IsSkipHold());
 		bool isSkipInput_Level2 = false;			//メッセージ送りも無視して全てスキップ
 		
-		if ((mState == eState.eTimeWait || mState == eState.eEnable) && isSkipInput)
+		if (((mState == eState.eTimeWait && mWaitSkippable) || mState == eState.eEnable) && isSkipInput)
 		{
 			// 入力されたらコマンド続行
 			mState = eState.eEnable;
 			mSkipLevel = eSkipLevel.eSkip;
 			isSkipInput_Level2 = true;
 		}
-		else if (mMessageManager.isAddMessage() && isSkipInput || mDecideKeyHoldCount > 10 || MyInput.gi().IsSkipHold())
+		else if (mMessageManager.isAddMessage() && (isSkipInput || mDecideKeyHoldCount > 10 || MyInput.gi().IsSkipHold()))
 		{
 			// 表示文字列があって送る押されたか連打されたら
 			mState = eState.eEnable;
@@ -411,7 +411,7 @@ public class NovelEngine : MonoBehaviour
     {
         //文字列を整形
         command = eraseBlank(command);
-        if (command[command.Length - 1] == '\r')
+        if (command.Length > 0 && command[command.Length - 1] == '\r')
         {
             command = command.Remove(command.Length - 1, 1);
         }
@@ -684,7 +684,8 @@ public class NovelEngine : MonoBehaviour
 
 		} // if(!mIsIfSkip)
 
-		Debug.LogErrorFormat("Command or macro \"{0}\" is not defined.", CommandName);
+		if (mSkipLevel < eSkipLevel.eAllSkip)	// 全スキップ中に飛ばしたコマンドは未定義ではない
+			Debug.LogErrorFormat("Command or macro \"{0}\" is not defined.", CommandName);
 
 		return false;
 	}
@@ -955,7 +956,9 @@ public class NovelEngine : MonoBehaviour
 						( ((j == cross.Length-1) || ((j+1 < cross.Length) && ((cross[j+1] == ']') || (cross[j+1] == ' '))))	// *の終端、あるいは*の後の文字チェック
 					))
 					{
-						// 特殊文字を取り除いてコマンドを組み立て直す
+						// 特殊文字を取り除いてコマンドを組み立て直す (%を置き換えた分はそのまま使う)
+						cross = tmp + cross.Substring(j);
+						j = tmp.Length;
 						string semiresult = cross;
 						
 						
@@ -1219,13 +1222,13 @@ public class NovelEngine : MonoBehaviour
 		string str = source;
 		
 		// 文頭にあるものを消す
-		while(str[0] == ' ')
+		while(str.Length > 0 && str[0] == ' ')
 		{
 			str = str.Remove(0, 1);
 		}
 		
 		// 文末にあるものを消す
-		while(str[str.Length - 1] == ' ')
+		while(str.Length > 0 && str[str.Length - 1] == ' ')
 		{
 			str = str.Remove((str.Length - 1), 1);
 		}

@@ -46,7 +46,7 @@ public class LayerManager : MonoBehaviour
 			{
 					// フェードアウト中
 				-- l.count;
-				if( l.count == -l.transitionTime )
+				if( l.count <= -l.transitionTime )
 					destroyLayers.Add(val.Key, val.Value);
 				else
 				{
@@ -285,13 +285,13 @@ public class LayerManager : MonoBehaviour
 					// 上下・左右反転
 			if(flipUpDown)
 			{
-				o.uvRect = new Rect(0,0,1,1);
+				o.uvRect = new Rect(0,1,1,-1);
 			    o.transform.localRotation = Quaternion.Euler(0.0f ,180.0f ,0.0f);
 			}
 			else
 			{
-				o.uvRect = new Rect(0,1,1,-1);
-				o.transform.localRotation = Quaternion.identity;
+				o.uvRect = new Rect(0,0,1,1);
+				o.transform.localRotation = Quaternion.Euler(0.0f ,180.0f ,0.0f);
 			}
 		}
 			else
@@ -300,7 +300,7 @@ public class LayerManager : MonoBehaviour
 			if( flipUpDown )
 			{
 				o.uvRect = new Rect(0,1,1,-1);
-				o.transform.localRotation = Quaternion.Euler(0.0f ,180.0f ,0.0f);
+				o.transform.localRotation = Quaternion.identity;
 			}
 			else
 			{
@@ -359,7 +359,7 @@ public class LayerManager : MonoBehaviour
 		foreach(var val in attributes)
 		{
 			if(val.Key == "layer"){
-					if(val.Value == "base")
+					if(val.Value == "base" || val.Value == "back")
 						layer = -1;
 					else
 						layer = int.Parse(val.Value);
@@ -414,7 +414,7 @@ public class LayerManager : MonoBehaviour
 			foreach(var val in attributes)
 			{
 				if(val.Key == "layer"){
-					if(val.Value == "base")
+					if(val.Value == "base" || val.Value == "back")
 						layer = -1;
 					else
 						layer = int.Parse(val.Value);
@@ -500,7 +500,7 @@ public class LayerManager : MonoBehaviour
 			foreach(var val in attributes)
 			{
 				if(val.Key == "layer"){
-					if(val.Value == "base")
+					if(val.Value == "base" || val.Value == "back")
 						layer = -1;
 					else
 					{
@@ -590,6 +590,7 @@ public class LayerManager : MonoBehaviour
 			}
 			//最終調整
 			camera.transform.localRotation = Quaternion.Euler(trueEuler);
+			Destroy(dummy);
 		}
 		
 }

@@ -164,7 +164,10 @@ public class MessageManager : MonoBehaviour
 			if(array.Count > 0)
 				tagOffsetPos = array[lineNum].Length;
 			
-			_labelTag[lineNum].Add(tagOffsetPos, tag);
+			// 文字を挟まず続いたタグは同じ位置にまとめる
+			string before;
+			_labelTag[lineNum].TryGetValue(tagOffsetPos, out before);
+			_labelTag[lineNum][tagOffsetPos] = before + tag;
 		}
 
 #region Tag実装
@@ -263,6 +266,7 @@ public class MessageManager : MonoBehaviour
 			{
 				float f;
 				var parsed = float.TryParse(val.Value, out f);
+				if (parsed)
 					mLogSpeed			= f;
 			}
 		}
@@ -285,7 +289,7 @@ public class MessageManager : MonoBehaviour
 			}
 		}
 		
-				if (layer >= 0 )	//現在表示されているメッセージボックスの変更
+				if (layer >= 0 && layer < mTexts.Count)	//現在表示されているメッセージボックスの変更
 				{
 					mCurrent = layer;
 				}
@@ -432,7 +436,7 @@ public class MessageManager : MonoBehaviour
 
 						} else 
 						{
-							cut += ed - bg;
+							cut = ed + 1;
 							bg = ed + 1; 
 						}
 				}

@@ -54,7 +54,7 @@ public class Elevator : Gimmick
 
     void OnTriggerEnter(Collider col)
     {
-        if(col.gameObject.tag == "Chara")
+        if(col.gameObject.tag == "Chara" && !mpNextElevateObject)	// 先に待っているものがあれば、それを先に運ぶ
         {
             mpNextElevateObject = col.transform;
             col.GetComponent<AbstractController>().SetPassiveMove(true);

@@ -143,14 +143,20 @@ public class StageList
             levelSkinChar = "B";
             levelIdx = stageIdx - cSkin0Num;
         }
-        else if (stageIdx < (cSkin0Num + cSkin1Num + cSkin2Num))
+        else if (stageIdx < (cSkin0Num + cSkin1Num + cSkin2Num - 1))
         {
             levelSkinChar = "C";
             levelIdx = stageIdx - cSkin0Num - cSkin1Num;
         }
+        else if (stageIdx == (cSkin0Num + cSkin1Num + cSkin2Num - 1) || stageIdx == StageIDs.Length - 1)
+        {
+            // 第3スキンの最後(エンディング)と最後のステージは番外
+            levelSkinChar = "Ex";
+            levelIdx = (stageIdx == StageIDs.Length - 1) ? 1 : 0;
+        }
         else
         {
-            levelSkinChar = "EX";
+            levelSkinChar = "D";
             levelIdx = stageIdx - cSkin0Num - cSkin1Num - cSkin2Num;
         }
         return string.Format("{0}-{1}", levelSkinChar, (levelIdx + 1).ToString());

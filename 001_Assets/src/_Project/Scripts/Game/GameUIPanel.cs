@@ -242,7 +242,7 @@ public class GameUIPanel : MenuPanel, IUseToggleDebug
             this.mRelativeOriginPlane = this.mpPlayer.GetGroundedPlane();
             this.mRelativeOriginMouse = Input.mousePosition;
 
-            this.mPointPosUI.position = mRelativeOriginWorld;
+            this.mPointPosUI.position = this.transform.parent.Find("2DCamera").GetComponent<Camera>().ScreenToWorldPoint( mRelativeOriginWorld );
             this.mPointPosUI.GetComponent<UITexture>().enabled = true;
 
             this.mLastHitPlane = null;

@@ -129,6 +129,7 @@ public class SLayer
 						}
 						animationCurve.AddKey(Util.Sec(time), 0f);
 						AnimationClip animationClip = new AnimationClip();
+						animationClip.legacy = true;
 						if (axisPattern == "dx")
 						{
 							animationClip.SetCurve(string.Empty, typeof(Transform), "localPosition.x", animationCurve);
@@ -183,6 +184,7 @@ public class SLayer
 				SoldanexAnim.AddKeyFrame(curveX, Util.Sec(time), 0f);
 				SoldanexAnim.AddKeyFrame(curveY, Util.Sec(time), 0f);
 				AnimationClip quakeClip = new AnimationClip();
+				quakeClip.legacy = true;
 				quakeClip.SetCurve(string.Empty, typeof(Transform), "localPosition.x", curveX);
 				quakeClip.SetCurve(string.Empty, typeof(Transform), "localPosition.y", curveY);
 				return quakeClip;

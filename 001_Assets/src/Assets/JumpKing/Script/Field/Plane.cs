@@ -254,7 +254,7 @@ public class Plane : TransCacheBehaviour {
     public void SetBottomVisible(bool isVisible) {
         GameObject go = mCubeBottom;
         if (go)
-            go.SetActive(true);
+            go.SetActive(isVisible);
     }
 
     public void Translate(Vector3 move) {

@@ -23,6 +23,7 @@ public static class SoldanexAnim {
     /// <returns></returns>
     public static AnimationClip GetLoopScale(Transform origin, float scaleRate, float lap) {
         AnimationClip clip = new AnimationClip();
+        clip.legacy = true;
         AnimationCurve cx = new AnimationCurve();
         cx.AddKey(0, origin.localScale.x);
         cx.AddKey(lap / 2, origin.localScale.x * scaleRate);
@@ -233,6 +234,7 @@ public static class SoldanexAnim {
             origin = sourceObj.transform.localPosition;
         }
         var clip = new AnimationClip();
+        clip.legacy = true;
         var cy = new AnimationCurve();
         cy.AddKey(0, origin.y);
         cy.AddKey(0.2f, origin.y + 20);
@@ -308,7 +310,7 @@ public static class SoldanexAnim {
 
 
                 prevKey.outTangent = dv * (1f - ipParameter) / dt;
-                nextKey.inTangent = dv * (2 * k / (dt * dt) + (1 - k) / dt);
+                nextKey.inTangent = dv * (2 * k / dt + (1 - k) / dt);
                 curve.MoveKey(index - 1, prevKey);
                 curve.MoveKey(index, nextKey);
             } else if (ipType == eIPType.eSmooth) {

@@ -1,7 +1,9 @@
 using UnityEngine;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System;
+using System.Collections.Generic;
 
 public static class SoldanexAst {
 
@@ -9,6 +11,7 @@ public static class SoldanexAst {
         using (FileStream fs = File.Open(path, FileMode.Open)) {
             try {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new SoldanexSerializationBinder();
                 var data = bf.Deserialize(fs);
                 Debug.Log("Load serializedata: " + path.ToString());
 
@@ -67,6 +70,7 @@ public static class SoldanexAst {
         try {
             using (Stream stream = new MemoryStream(bytes)) {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new SoldanexSerializationBinder();
                 var result = bf.Deserialize(stream);
                 return result;
             }
@@ -79,6 +83,34 @@ public static class SoldanexAst {
     public static T SafeLoad<T>(string path) where T : UnityEngine.Object {
         T resource = Resources.Load<T>(path);
         return resource;
+    }
+}
+
+/// <summary>
+/// 読み込む型をこのゲームの型と、基本の値・配列・List・Dictionaryに限る
+/// (差し替えられたファイルから任意の型を組み立てさせない)
+/// </summary>
+public class SoldanexSerializationBinder : SerializationBinder {
+    public override Type BindToType(string assemblyName, string typeName) {
+        Type type = Type.GetType(typeName + ", " + assemblyName);
+        if (type == null || !IsAllowed(type)) {
+            throw new SerializationException("Type is not allowed: " + typeName);
+        }
+        return type;
+    }
+
+    static bool IsAllowed(Type type) {
+        if (type.IsArray) {
+            return IsAllowed(type.GetElementType());
+        }
+        if (type.IsGenericType) {
+            // Dictionaryはキーの比較子も一緒に書かれる
+            Type def = type.GetGenericTypeDefinition();
+            bool isCollection = def == typeof(List<>) || def == typeof(Dictionary<,>) || def == typeof(KeyValuePair<,>)
+                || (def.Assembly == typeof(object).Assembly && def.Namespace == "System.Collections.Generic" && def.Name.EndsWith("EqualityComparer`1"));
+            return isCollection && Array.TrueForAll(type.GetGenericArguments(), IsAllowed);
+        }
+        return type.IsPrimitive || type == typeof(string) || type == typeof(DateTime) || type.Assembly == typeof(SoldanexSerializationBinder).Assembly;
     }
 }
 
@@ -146,7 +178,7 @@ public class SoldanexColor {
         }
 
         int tmp = ((int)hue / 60) % 6;
-        float rem = (hue / 60.0f) - tmp;
+        float rem = (hue / 60.0f) - (int)hue / 60;
 
         float w1 = val * (1f - saturation);
         float w2 = val * (1f - rem * saturation);
@@ -185,12 +217,15 @@ public class SoldanexColor {
         if ((rgbMax - rgbMin) < Mathf.Epsilon) {
             H = 0f;
         } else {
-            if ((color.r > color.g) && (color.r > color.b)) {
+            if ((color.r >= color.g) && (color.r >= color.b)) {
                 H = 60 * (color.g - color.b) / (rgbMax - rgbMin);
-            } else if ((color.g > color.b) && (color.g > color.r)) {
+            } else if ((color.g >= color.b) && (color.g >= color.r)) {
                 H = 60 * (color.b - color.r) / (rgbMax - rgbMin) + 120;
             } else {
                 H = 60 * (color.r - color.g) / (rgbMax - rgbMin) + 240;
+            }
+            if (H < 0f) {
+                H += 360f;
             }
         }
 
