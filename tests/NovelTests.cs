@@ -164,7 +164,7 @@ public class NovelTests : GameTest
 	[Fact]
 	public void ImagesFlipAsAskedAndTheBackLayerIsFreedByItsName()
 	{
-		Play("T4Flip", "[image storage=Texture/Novel/TheEnd layer=1 fliplr=true]\n[image storage=Texture/Novel/TheEnd layer=2 flipud=true]\n"
+		Play("T4Flip", "[image storage=Texture/Novel/TheEnd layer=1 fliplr=true time=0]\n[image storage=Texture/Novel/TheEnd layer=2 flipud=true]\n"
 			+ "[image storage=Texture/Novel/TheEnd layer=3 fliplr=true flipud=true]\n[image  storage=Texture/Novel/TheEnd layer=back]\n[wait time=5]\n[freeimage layer=back]\n[l]\n");
 		Frames(3);
 		Assert.Equal(4, Layers().Length);
@@ -172,6 +172,7 @@ public class NovelTests : GameTest
 		UITexture[] layers = Layers().OrderByDescending(t => t.transform.localPosition.z).ToArray();
 		Assert.Equal(3, layers.Length);
 		Assert.Equal((new Rect(0, 0, 1, 1), 180), Flip(layers[0]));
+		Assert.Equal(1f, layers[0].alpha);
 		Assert.Equal((new Rect(0, 1, 1, -1), 0), Flip(layers[1]));
 		Assert.Equal((new Rect(0, 1, 1, -1), 180), Flip(layers[2]));
 		Assert.Empty(Errors());

@@ -268,6 +268,8 @@ public class LayerManager : MonoBehaviour
 						fadeDistance = 800;
 				}
 		}
+		if(transitionTime < FADE)
+			transitionTime = FADE;	// 0 では切り替わらないので 1フレームで切り替える
 		
 			var obj = GameObject.Instantiate(Resources.Load("Prefab/UI/NovelEngine/NovelUITexture"), Vector3.zero, Quaternion.identity) as GameObject;
 			Util.SetParentWithLocal(obj, GameObject.Find("NovelPanel"));
