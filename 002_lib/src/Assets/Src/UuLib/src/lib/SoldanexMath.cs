@@ -73,12 +73,12 @@ public static class SoldanexMath {
             i = j - 1;
         }
 
-        float temp0 = i * gridWidth;
-        float temp1 = j * gridWidth;
-        if (coordinate - temp0 > temp1 - coordinate) {
-            coordinate = temp1;
+        float lower = i * gridWidth;
+        float upper = j * gridWidth;
+        if (coordinate - lower > upper - coordinate) {
+            coordinate = upper;
         } else {
-            coordinate = temp0;
+            coordinate = lower;
         }
         return coordinate;
     }

@@ -13,7 +13,7 @@ public static class SoldanexAst {
                 BinaryFormatter bf = new BinaryFormatter();
                 bf.Binder = new SoldanexSerializationBinder();
                 var data = bf.Deserialize(fs);
-                Debug.Log("Load serializedata: " + path.ToString());
+                Debug.Log("Load serializedata: " + path);
 
                 return data;
             } catch (IOException e) {
@@ -43,8 +43,7 @@ public static class SoldanexAst {
     /// <param name="path"></param>
     /// <returns></returns>
     public static T LoadSerializeResource<T>(string path) where T : class {
-        var load = TryLoadSerializeResource(path);
-        return load as T;
+        return TryLoadSerializeResource(path) as T;
     }
 
     /// <summary>
@@ -71,8 +70,7 @@ public static class SoldanexAst {
             using (Stream stream = new MemoryStream(bytes)) {
                 BinaryFormatter bf = new BinaryFormatter();
                 bf.Binder = new SoldanexSerializationBinder();
-                var result = bf.Deserialize(stream);
-                return result;
+                return bf.Deserialize(stream);
             }
         } catch (IOException e) {
             Debug.LogException(e);
@@ -81,8 +79,7 @@ public static class SoldanexAst {
     }
 
     public static T SafeLoad<T>(string path) where T : UnityEngine.Object {
-        T resource = Resources.Load<T>(path);
-        return resource;
+        return Resources.Load<T>(path);
     }
 }
 
@@ -145,9 +142,7 @@ public class SoldanexColor {
     }
 
     public static void SetAlpha(ref Color c, float alpha) {
-        Color tempC = c;
-        tempC.a = alpha;
-        c = tempC;
+        c.a = alpha;
     }
 
     public static Color GetColorWithAlpha(Color color, float alpha) {
@@ -161,8 +156,7 @@ public class SoldanexColor {
     }
 
     public static void SetColorWithoutAlpha(ref Color dst, Color src) {
-        Color tempC = new Color(src.r, src.g, src.b, dst.a);
-        dst = tempC;
+        dst = new Color(src.r, src.g, src.b, dst.a);
     }
 
     public static Color Gray(float grayScale) {
@@ -177,14 +171,14 @@ public class SoldanexColor {
             return new Color(val, val, val);
         }
 
-        int tmp = ((int)hue / 60) % 6;
+        int sector = ((int)hue / 60) % 6;
         float rem = (hue / 60.0f) - (int)hue / 60;
 
         float w1 = val * (1f - saturation);
         float w2 = val * (1f - rem * saturation);
         float w3 = val * (1f - (1f - rem) * saturation);
 
-        switch (tmp) {
+        switch (sector) {
             case 0: {
                     return new Color(val, w3, w1);
                 }
