@@ -145,7 +145,7 @@ public class EndingAftPanel : IOnGUIReceiver {
 			mPic0.mainTexture = mEndingTextures[idx];
 			mPic0.alpha = 0f;
 			for(int i = 0; i < cEasePic; ++i) {
-				mPic0.alpha = Mathf.Lerp (0f, 1f, (i+1)/20f);
+				mPic0.alpha = Mathf.Lerp (0f, 1f, (i+1)/(float)cEasePic);
 				yield return WaitOrYield();
 			}
 		} else {
@@ -155,7 +155,7 @@ public class EndingAftPanel : IOnGUIReceiver {
 			mPic1.mainTexture = mEndingTextures [idx];
 			mPic0.alpha = 1f;
 			for (int i = 0; i < cEasePic; ++i) {
-				mPic0.alpha = Mathf.Lerp (1f, 0f, (i+1)/20f);
+				mPic0.alpha = Mathf.Lerp (1f, 0f, (i+1)/(float)cEasePic);
 				yield return WaitOrYield ();
 			}
 		}

@@ -77,8 +77,8 @@ public partial class SettingsPanel : MenuPanel
 	{
 		var s = Global.gi().saveData.mSettings;
 		mPlayAudio.value = mPlayAudio.startsActive = s.playAudio_;
-		mBgmVolume.value = s.bgmVolume_ / 100.0f;
-		mSeVolume.value = s.seVolume_ / 100.0f;
+		mBgmVolume.value = s.bgmVolume_ / Settings.cVolumeMax;
+		mSeVolume.value = s.seVolume_ / Settings.cVolumeMax;
 		mQualityLevel.value = s.GetQualityLevelRate();
 	}
 	
@@ -162,7 +162,7 @@ public partial class SettingsPanel : MenuPanel
 
 		Settings s = Global.gi().saveData.mSettings;
 
-		int val = Mathf.RoundToInt(100.0f * mSeVolume.value);
+		int val = Mathf.RoundToInt(Settings.cVolumeMax * mSeVolume.value);
 		mSeLabel.text = val.ToString();
 		s.seVolume_ = val;
 
@@ -175,7 +175,7 @@ public partial class SettingsPanel : MenuPanel
 		mBgmThumb.MarkAsChanged();
 
 		Settings s = Global.gi().saveData.mSettings;
-		int val = Mathf.RoundToInt(100.0f * mBgmVolume.value);
+		int val = Mathf.RoundToInt(Settings.cVolumeMax * mBgmVolume.value);
 		mBgmLabel.text = val.ToString();
 		s.bgmVolume_ = val;
 

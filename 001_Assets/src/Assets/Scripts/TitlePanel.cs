@@ -21,7 +21,7 @@ public class TitlePanel : IOnGUIReceiver {
 	void Start () {
         mIsYield = false;
         mPlayerAnim = mpPlayer.Find("HumanModel").GetComponent<Animator>();
-        mPlayerAnim.SetInteger("AnimIdx", 9);
+        mPlayerAnim.SetInteger("AnimIdx", (int)PlayerDefine.Idx.TitleSit);
 
         AudioManager.gi().PlayBGM("Audio/BGM/PerituneMaterial_Atmosphere_Dark_41611");
 	}
@@ -43,7 +43,7 @@ public class TitlePanel : IOnGUIReceiver {
     IEnumerator LoadNextSceneIE() {
         mIsYield = true;
         AudioManager.gi().PlayDecideSE();
-        mPlayerAnim.SetInteger("AnimIdx", 10);
+        mPlayerAnim.SetInteger("AnimIdx", (int)PlayerDefine.Idx.TitleStand);
         mPlayerAnim.SetTrigger(10);
         yield return Global.gi().WaitForSeconds(1.5f);
         // use Opening if story is not cleared
