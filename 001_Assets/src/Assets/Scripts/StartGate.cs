@@ -50,7 +50,7 @@ public class StartGate : Gimmick
             mpShootBalls.Count < mBallMax && mIntervalWait <= 0f)
 		{
             GameObject newObject = (GameObject)Object.Instantiate(mShootObjectOrigin,
-				transform.position + transform.forward * 10f * 0.3f,
+				transform.position + transform.forward * Global.scTileSize * 0.3f,
 				transform.rotation);
 
 			AbstractController cont = newObject.GetComponent<AbstractController>();
@@ -68,7 +68,7 @@ public class StartGate : Gimmick
 			}
             mpShootBalls.Add(ball);
 
-            mIntervalWait = mInterval / 30f;
+            mIntervalWait = mInterval / (float)Global.FRAMERATE_DEFAULT;
 
             AudioManager.gi().Play2DSE("Audio/SE/Game/hit29", 0.15f);
             return true;

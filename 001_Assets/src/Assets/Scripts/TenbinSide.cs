@@ -79,7 +79,7 @@ public class TenbinSide : Gimmick
 		Vector3 diffUpdateNormalized;
 
 		nextPos = new Vector3(transform.localPosition.x,
-			                10f * GetWeightedHeightDiff(), /* 全ブロックはLocal 座標上では10スケールになる前提 */
+			                Global.scTileSize * GetWeightedHeightDiff(), /* 全ブロックはLocal 座標上では10スケールになる前提 */
 			                transform.localPosition.z);
 
 		diffVec = nextPos - transform.localPosition;

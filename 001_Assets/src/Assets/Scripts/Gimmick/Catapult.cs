@@ -59,7 +59,7 @@ public class Catapult : Gimmick {
 				{
 					isShoot = true;
 		            ball.transform.position = transform.position + (Vector3.up* cShootShiftY);
-			        Vector3 v0 = SoldanexVec.GetParabollicShootV0(transform.forward, transform.up, Global.scTileSize * (mTargetY - 0.5f), Global.scTileSize * mTargetZ, Global.scTileSize * (mTargetYBuff + 0.5f), 120f * Time.fixedDeltaTime * Time.fixedDeltaTime);
+			        Vector3 v0 = SoldanexVec.GetParabollicShootV0(transform.forward, transform.up, Global.scTileSize * (mTargetY - 0.5f), Global.scTileSize * mTargetZ, Global.scTileSize * (mTargetYBuff + 0.5f), Ball.GRAVITY * Time.fixedDeltaTime * Time.fixedDeltaTime);
 		            ball.SetNoCollisionWait(6);
 			        ball.SetMoveVector(v0);
                     AudioManager.gi().Play2DSE("Audio/SE/Game/hit29", 0.15f);

@@ -30,7 +30,7 @@ public class Elevator : Gimmick
         else if(mElevateWait > 0)
         {
             mElevateWait--;
-            if (mElevateWait == 20 && mpElevateObject)
+            if (mElevateWait == ELEVATE_LAP - ELEVATE_RELEASE && mpElevateObject)
             {
                 mpElevateObject.GetComponent<AbstractController>().SetPassiveMove(false);
                 mpElevateObject.position = transform.position + transform.forward * OBJECT_SIZE * 0.5f + transform.up * OBJECT_SIZE * 2f;

@@ -148,8 +148,7 @@ public abstract class Gimmick : TransCacheBehaviour, IReceiveSwitchMessage
 
 	public bool SetAnimationPause(bool isPlay)
 	{
-		bool isFound = false;
-		return isFound;
+		return false;
 	}
 
 	public virtual void OnLandedStay(GameObject landObject)

@@ -37,7 +37,7 @@ public class Goal : Gimmick
 	public override void Init()
 	{
 		instance = this;
-        mPowerAttenuateSpeed = mAddPower * 0.033333335f / Mathf.Max(mAddPowerDecreseTime, 0.01f);
+        mPowerAttenuateSpeed = mAddPower * Global.INV_FRAMERATE / Mathf.Max(mAddPowerDecreseTime, 0.01f);
 		mEmiColor0 = GetCubeEmiColor0();
 		base.Init();
 	}

@@ -86,8 +86,7 @@ public class Papyrus : Gimmick
 	public static Texture2D LoadPapyrusTexture(ePapyrusName papyrusName,int idx)
 	{
 		string textureName = "Texture/Papyrus/" + papyrusName.ToString() + "_" + idx.ToString();
-		Texture2D tex = Resources.Load<Texture2D>(textureName);
-		return tex;
+		return Resources.Load<Texture2D>(textureName);
 	}
 
     public static void IdToNameIdx(int id, out ePapyrusName name, out int idx)
@@ -103,8 +102,7 @@ public class Papyrus : Gimmick
 
     public static int GetPapyrusTotalSize()
     {
-        int ret = 6 * 4;
-        return ret;
+        return 6 * 4;
     }
 
     private static string[] sCaptions =

@@ -51,10 +51,10 @@ public class StageManager : MonoBehaviour
         }
         else
         {
-            GameObject mTrailExecutor = Instantiate<GameObject>(
+            GameObject directorObject = Instantiate<GameObject>(
                 Resources.Load<GameObject>("Prefab/Game/StageObj/TrailHintDirector"));
-            mTrailExecutor.transform.parent = transform;
-            mTrailHintDirector = mTrailExecutor.GetComponent<TrailHintDirector>();
+            directorObject.transform.parent = transform;
+            mTrailHintDirector = directorObject.GetComponent<TrailHintDirector>();
             mTrailHintDirector.SetStageHint(mStageHint);
         }
 

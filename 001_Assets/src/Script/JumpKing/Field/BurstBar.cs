@@ -32,7 +32,7 @@ public class BurstBar : Gimmick {
         mAnimator.SetTrigger("Shoot");
         ac.transform.position = transform.position;
         AudioManager.gi().Play2DSE("Audio/SE/Game/hit29", 0.15f); 
-        Vector3 vel = SoldanexVec.GetParabollicShootV0(transform.forward, transform.up, mTargetY, mTargetZ, mTargetYBuff, 120f * Time.fixedDeltaTime * Time.fixedDeltaTime);
+        Vector3 vel = SoldanexVec.GetParabollicShootV0(transform.forward, transform.up, mTargetY, mTargetZ, mTargetYBuff, Ball.GRAVITY * Time.fixedDeltaTime * Time.fixedDeltaTime);
         ac.SetMoveVector(vel);
     }
 

@@ -38,8 +38,8 @@ public class FieldManager {
         for (int i = 0; i < planes.Length; i++) {
             Plane p1 = planes[i];
             Transform pt = p1.transform;
-            int grid_x = Mathf.RoundToInt(pt.transform.position.x * 0.1f);
-            int grid_z = Mathf.RoundToInt(pt.transform.position.z * 0.1f);
+            int grid_x = Mathf.RoundToInt(pt.position.x * 0.1f);
+            int grid_z = Mathf.RoundToInt(pt.position.z * 0.1f);
             grid_max_x = Mathf.Max(grid_max_x, grid_x);
             grid_max_z = Mathf.Max(grid_max_z, grid_z);
             grid_min_x = Mathf.Min(grid_min_x, grid_x);
@@ -69,7 +69,7 @@ public class FieldManager {
             Plane pl = plane_trans.GetComponent<Plane>();
             pl.Init();
             Transform plane_tr = plane_trans.transform;
-            Point2D grid = GetGridXZ(plane_tr.transform.position);
+            Point2D grid = GetGridXZ(plane_tr.position);
             mpFieldGridPlanes[grid.x][grid.z].Add(plane_tr.GetComponent<Plane>());
             min = Mathf.Min(min, plane_tr.position.y);
             max = Mathf.Max(max, plane_tr.position.y);
@@ -107,8 +107,8 @@ public class FieldManager {
 
         // 活性化可能範囲計算
         Bounds bounds = new Bounds();
-        Vector3 min_p = new Vector3((grid_min_x - 0.5f) * 10.0f, min, (grid_min_z - 0.5f) * 10.0f);
-        Vector3 max_p = new Vector3((grid_max_x + 0.5f) * 10.0f, max, (grid_max_z + 0.5f) * 10.0f);
+        Vector3 min_p = new Vector3((grid_min_x - 0.5f) * Global.scTileSize, min, (grid_min_z - 0.5f) * Global.scTileSize);
+        Vector3 max_p = new Vector3((grid_max_x + 0.5f) * Global.scTileSize, max, (grid_max_z + 0.5f) * Global.scTileSize);
         bounds.SetMinMax(min_p, max_p);
         mLookBounds = bounds;
         bounds.Expand(new Vector3(50.0f, 50.0f, 50.0f));
@@ -155,11 +155,11 @@ public class FieldManager {
                     if (k < mpFieldGridPlanes[i][j].Count - 1) {
                         // 自分の真上にPlaneがある
                         float height_diff = mpFieldGridPlanes[i][j][k + 1].transform.position.y - mpFieldGridPlanes[i][j][k].transform.position.y;
-                        if (SoldanexMath.NearEquals(height_diff, 10f, 0.0001f)) {
+                        if (SoldanexMath.NearEquals(height_diff, Global.scTileSize, 0.0001f)) {
                             // 自分と重なっているPlateが１枚
                             mpFieldGridPlanes[i][j][k].mpLandedPlane = mpFieldGridPlanes[i][j][k + 1];
                         }
-                        else if (SoldanexMath.NearEquals(height_diff, 20f, 0.0001f)) {
+                        else if (SoldanexMath.NearEquals(height_diff, Global.scTileSize * 2f, 0.0001f)) {
                             // 自分と重なっているPlateが２枚
                             mpFieldGridPlanes[i][j][k].mpCeilPlane = mpFieldGridPlanes[i][j][k + 1];
                         }

@@ -58,12 +58,12 @@ public class Plane : TransCacheBehaviour {
             {
                 if (mPlanes[i])
                 {
-                    mPlanes[i].GetComponent<MeshFilter>().mesh = mpPlaneSideOrigin[Random.Range(0, mpPlaneSideOrigin.Length)];
+                    mPlanes[i].mesh = mpPlaneSideOrigin[Random.Range(0, mpPlaneSideOrigin.Length)];
                 }
             }
             if (mPlanes[0])
             {
-                mPlanes[0].GetComponent<MeshFilter>().mesh = mpPlaneTopOrigin[Random.Range(0, mpPlaneTopOrigin.Length)];
+                mPlanes[0].mesh = mpPlaneTopOrigin[Random.Range(0, mpPlaneTopOrigin.Length)];
             }
         }
 
@@ -230,7 +230,7 @@ public class Plane : TransCacheBehaviour {
     }
 
     public virtual Vector3 GetPlaneCenter(){
-        return this.transform.position + transform.up * 10f * 0.5f;
+        return this.transform.position + transform.up * Global.scTileSize * 0.5f;
     }
 
     public virtual bool IsCanGimmickLand() {

@@ -530,8 +530,7 @@ public class PlayerController : TransCacheBehaviour
         if (mpGroundedPlane)
         {
 
-            var pos = GetPlaneLandedPosition(mpGroundedPlane);
-            transform.position = pos;
+            transform.position = GetPlaneLandedPosition(mpGroundedPlane);
             mpGroundedPlane.OnPlayerWalkIn();
             RefleshNeighberGimmicks(mpGroundedPlane);
             mpGroundedPlane.OnLandedStay(gameObject);
