@@ -244,11 +244,11 @@ public class LayerManager : MonoBehaviour
 					depth = -layer;
 			
 				if(fadeType == SHITEI_N)
-					fadeType = 0;
+					fadeType = (int)eFadeType.eAlpha;
 				
 				if(transitionTime == SHITEI_N)
 				{
-					if( fadeType == 0 )
+					if( fadeType == (int)eFadeType.eAlpha )
 						transitionTime = FADE;
 					else
 						transitionTime = FADE_DEFAULT_NONALPHA;
@@ -506,8 +506,7 @@ public class LayerManager : MonoBehaviour
 						layer = -1;
 					else
 					{
-						bool success = false;
-						success = int.TryParse(val.Value, out layer);
+						int.TryParse(val.Value, out layer);
 					}
 				}
 			}

@@ -46,8 +46,7 @@ public class MessageManager : MonoBehaviour
 				mIsWindowVisible = false;
 
 
-				var txt = new TextWindow();
-				mTexts.Add(txt);
+				mTexts.Add(new TextWindow());
 				mCurrent = 0;
 
 				mTexts[mCurrent].logLength = 24;
@@ -141,8 +140,7 @@ public class MessageManager : MonoBehaviour
 			}
 			else
 			{
-					int cP = array.Count;
-					array[cP-1] += line;
+					array[array.Count-1] += line;
 			}
 		}
 	}
@@ -186,8 +184,7 @@ public class MessageManager : MonoBehaviour
 		{
 			if(val.Key == "visible")
 			{
-				var b = bool.Parse(val.Value);
-					StartCoroutine(SetWindowVisible(b));
+					StartCoroutine(SetWindowVisible(bool.Parse(val.Value)));
 			}
 		}
 	}
@@ -265,8 +262,7 @@ public class MessageManager : MonoBehaviour
 			if(val.Key == "speed")
 			{
 				float f;
-				var parsed = float.TryParse(val.Value, out f);
-				if (parsed)
+				if (float.TryParse(val.Value, out f))
 					mLogSpeed			= f;
 			}
 		}

@@ -70,9 +70,9 @@ public class NovelEngine : MonoBehaviour
 		if(!Debug.isDebugBuild)
 		{
 			// 再生回数をセーブ(各スクリプトでの回数のみ記録)
-			int idx = Global.gi().GetNovelPathReadCounts(file);
-			idx++;
-			Global.gi().SetNovelPathReadCounts(file, idx);
+			int readCount = Global.gi().GetNovelPathReadCounts(file);
+			readCount++;
+			Global.gi().SetNovelPathReadCounts(file, readCount);
 		}
 
 		Global.gi().SetPlayingNovelEngine(novelEngine);
@@ -157,7 +157,7 @@ public class NovelEngine : MonoBehaviour
 			{
 				if(!string.IsNullOrEmpty(mFirstFile))
 				{
-					NovelEngine file = NovelEngine.LoadInstance(mFirstFile);
+					NovelEngine clone = NovelEngine.LoadInstance(mFirstFile);
 					
 					mLayerManager.OnDestroy();
 					
@@ -167,7 +167,7 @@ public class NovelEngine : MonoBehaviour
 					}
 					
 					mIsWaitForReplayClone = true;
-					StartCoroutine(ReplayAndWaitDestroy(file.gameObject));
+					StartCoroutine(ReplayAndWaitDestroy(clone.gameObject));
 				}
 			}
 		}
@@ -346,7 +346,7 @@ public class NovelEngine : MonoBehaviour
 		{
 			if(mMessageManager)
 			{
-				Transform windowTrans = mMessageManager.GetComponent<MessageManager>().GetWindowTrans();
+				Transform windowTrans = mMessageManager.GetWindowTrans();
 				if(windowTrans)
 				{
 					Transform skipTexture = windowTrans.FindChild("SkipTexture");
@@ -759,7 +759,7 @@ public class NovelEngine : MonoBehaviour
 	// その文字が半角文字か調べる
 	private bool isOneByteChar(string str)
 	{
-		byte[] bytes = System.Text.Encoding.GetEncoding(65001).GetBytes(str);
+		byte[] bytes = System.Text.Encoding.UTF8.GetBytes(str);
 		
 		if (bytes.Length == str.Length)
 		{
@@ -861,22 +861,22 @@ public class NovelEngine : MonoBehaviour
 		
 		while (mCommandItr < mCommands.Count)
 		{
-			string tmpme1 = mCommands[mCommandItr];
+			string command = mCommands[mCommandItr];
 
 			string cm = string.Empty;
 			
-			if (tmpme1.IndexOf("*") != -1)
+			if (command.IndexOf("*") != -1)
 			{
 				// labelは除外
 			}
-			else if (tmpme1[0] == '@')
+			else if (command[0] == '@')
 			{
-                ArrayList rapper = GetCommandNameAttributes(tmpme1.Substring(1, (tmpme1.Length - 1)));
+                ArrayList rapper = GetCommandNameAttributes(command.Substring(1, (command.Length - 1)));
 				cm = (string)rapper[0];
 			}
-			else if (tmpme1[0] == '[' && tmpme1[tmpme1.Length - 1] == ']')
+			else if (command[0] == '[' && command[command.Length - 1] == ']')
 			{
-                ArrayList rapper = GetCommandNameAttributes(tmpme1.Substring(1, (tmpme1.Length - 2)));
+                ArrayList rapper = GetCommandNameAttributes(command.Substring(1, (command.Length - 2)));
 				cm = (string)rapper[0];
 			}
 			
@@ -888,7 +888,7 @@ public class NovelEngine : MonoBehaviour
 				break;
 			}
 			
-			macrodata.Add(tmpme1);
+			macrodata.Add(command);
 		}
 		
 		if (!meetEndmacro)
@@ -915,11 +915,11 @@ public class NovelEngine : MonoBehaviour
 		}
 
 		// 元データを書き換えないようにコピーする
-		List<string> attributeM = mMacroData[macroname];
+		List<string> macroSource = mMacroData[macroname];
 		List<string> macroData = new List<string>();
-		for (int i=0; i<attributeM.Count; ++i)
+		for (int i=0; i<macroSource.Count; ++i)
 		{
-			macroData.Add(attributeM[i]);
+			macroData.Add(macroSource[i]);
 		}
 
 		
@@ -927,22 +927,22 @@ public class NovelEngine : MonoBehaviour
 		// マクロ内にあるコマンドを展開
 		for (int i=0; i<macroData.Count; ++i)
 		{
-			string cross = macroData[i];
+			string macroLine = macroData[i];
 			string tmp = string.Empty;
 			// 色々置き換える
-			for (int j=0; j<cross.Length; ++j)
+			for (int j=0; j<macroLine.Length; ++j)
 			{
 				// 特殊文字の置き換え
-				if (cross[j] == '%')
+				if (macroLine[j] == '%')
 				{
 					// 長いものから順に確かめていく
-					for (int k=(cross.Length - 1); k>j+1; k--)
+					for (int k=(macroLine.Length - 1); k>j+1; k--)
 					{
-						string tumporal = cross.Substring(j+1, k-j);
-						if (attributes.ContainsKey(tumporal))
+						string varName = macroLine.Substring(j+1, k-j);
+						if (attributes.ContainsKey(varName))
 						{
 							// 配列に一致するものあり
-							tmp += attributes[tumporal];
+							tmp += attributes[varName];
 							j = k;
 							break;
 						}
@@ -952,14 +952,14 @@ public class NovelEngine : MonoBehaviour
 				{
 					// *の前は空白、後ろは空白か]でないといけない
 					// *が文字列の終端にある場合は除く
-					if (((j > 0) && cross[j-1] == ' ' && cross[j] == '*') &&	// *の前の文字チェック
-						( ((j == cross.Length-1) || ((j+1 < cross.Length) && ((cross[j+1] == ']') || (cross[j+1] == ' '))))	// *の終端、あるいは*の後の文字チェック
+					if (((j > 0) && macroLine[j-1] == ' ' && macroLine[j] == '*') &&	// *の前の文字チェック
+						( ((j == macroLine.Length-1) || ((j+1 < macroLine.Length) && ((macroLine[j+1] == ']') || (macroLine[j+1] == ' '))))	// *の終端、あるいは*の後の文字チェック
 					))
 					{
 						// 特殊文字を取り除いてコマンドを組み立て直す (%を置き換えた分はそのまま使う)
-						cross = tmp + cross.Substring(j);
+						macroLine = tmp + macroLine.Substring(j);
 						j = tmp.Length;
-						string semiresult = cross;
+						string semiresult = macroLine;
 						
 						
 						int head = j;
@@ -990,13 +990,13 @@ public class NovelEngine : MonoBehaviour
 						}
 						
 						semiresult = semiresult.Substring(0, head);
-						if (foot < cross.Length)
+						if (foot < macroLine.Length)
 						{
-							if (cross[foot] != ']')
+							if (macroLine[foot] != ']')
 							{
 								semiresult += " ";
 							}
-							semiresult += cross.Substring(foot, (cross.Length - foot));
+							semiresult += macroLine.Substring(foot, (macroLine.Length - foot));
 						}
 						
 						string scommand = string.Empty;
@@ -1039,7 +1039,7 @@ public class NovelEngine : MonoBehaviour
 					}
 
 					
-					tmp += cross[j];
+					tmp += macroLine[j];
 				}
 			}
 			
@@ -1254,7 +1254,7 @@ public class NovelEngine : MonoBehaviour
 	
 	private static string eraseQuatation(string source)
 	{
-		string str = (string)source.Clone();
+		string str = source;
 		
 		// 文頭にあるものを消す
 		while((str.Length > 0 ) && isQuotation(str[0]))
@@ -1273,9 +1273,7 @@ public class NovelEngine : MonoBehaviour
 	
 	private static bool isQuotation(char character)
 	{
-		bool ret = (character == '"') || (character == '\'');
-		
-		return ret;
+		return (character == '"') || (character == '\'');
 	}
 
 

@@ -20,28 +20,28 @@ public class SLayer
 
 	public SLayer()
 	{
-		this.fadeType = 0;
+		this.fadeType = (int)LayerManager.eFadeType.eAlpha;
 		this.next = null;
 		this.alpha = 255;
 	}
 
 	public void changeToNext(int time)
 	{
-		if (this.fadeType != 0)
+		if (this.fadeType != (int)LayerManager.eFadeType.eAlpha)
 		{
 			Vector2 offset = Vector2.zero;
 			switch (this.fadeType)
 			{
-			case 1:
-				offset = new Vector2((float)(-(float)this.fadeDistance), 0f);
+			case (int)LayerManager.eFadeType.eLeft:
+				offset = new Vector2(-(float)this.fadeDistance, 0f);
 				break;
-			case 2:
+			case (int)LayerManager.eFadeType.eRight:
 				offset = new Vector2((float)this.fadeDistance, 0f);
 				break;
-			case 3:
-				offset = new Vector2(0f, (float)(-(float)this.fadeDistance));
+			case (int)LayerManager.eFadeType.eUp:
+				offset = new Vector2(0f, -(float)this.fadeDistance);
 				break;
-			case 4:
+			case (int)LayerManager.eFadeType.eDown:
 				offset = new Vector2(0f, (float)this.fadeDistance);
 				break;
 			}
@@ -49,15 +49,12 @@ public class SLayer
 			{
 				UITexture nextTexture = this.next;
 				Vector3 localPosition = nextTexture.transform.localPosition;
-				Vector3 shiftedPosition = localPosition + SoldanexVec.V3(offset);
-				nextTexture.transform.localPosition = shiftedPosition;
+				nextTexture.transform.localPosition = localPosition + SoldanexVec.V3(offset);
 				SoldanexAnim.SetNextPos(this.next.gameObject, localPosition, Util.Sec(time));
 			}
 			if (this.layer)
 			{
-				UITexture currentTexture = this.layer;
-				Vector3 currentPosition = currentTexture.transform.localPosition;
-				SoldanexAnim.SetNextPos(this.layer.gameObject, currentPosition + SoldanexVec.V3(offset), Util.Sec(time));
+				SoldanexAnim.SetNextPos(this.layer.gameObject, this.layer.transform.localPosition + SoldanexVec.V3(offset), Util.Sec(time));
 			}
 		}
 	}

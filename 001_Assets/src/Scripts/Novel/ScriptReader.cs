@@ -37,8 +37,7 @@ public class ScriptReader
 	public string getNextLine()
 	{
 		this.lineNumber++;
-		string line = this.getLine(this.lineNumber);
-		return line;
+		return this.getLine(this.lineNumber);
 	}
 
 	public string getLine(int num)

@@ -21,8 +21,8 @@ public class SoundManager : MonoBehaviour
 
 	public void doFadebgm(Dictionary<string, string> attributes)
 	{
-		int volume = -9999999;
-		int time = -9999999;
+		int volume = SHITEI_N;
+		int time = SHITEI_N;
 		foreach (KeyValuePair<string, string> keyValuePair in attributes)
 		{
 			if (keyValuePair.Key == "volume")
@@ -34,9 +34,9 @@ public class SoundManager : MonoBehaviour
 				time = int.Parse(keyValuePair.Value);
 			}
 		}
-		if (volume >= 0 && volume <= 100 && time > 0)
+		if (volume >= 0 && volume <= VOL_MAX_SCR && time > 0)
 		{
-			AudioManager.gi().FadeBGMVolume(time, (float)volume / 100f);
+			AudioManager.gi().FadeBGMVolume(time, (float)volume / VOL_MAX_SCR);
 		}
 	}
 
@@ -65,7 +65,7 @@ public class SoundManager : MonoBehaviour
 				volume = int.Parse(keyValuePair.Value);
 			}
 		}
-		AudioManager.gi().FadeInBGM(storage, start, time, (float)volume / 100f);
+		AudioManager.gi().FadeInBGM(storage, start, time, (float)volume / VOL_MAX_SCR);
 	}
 
 	public void doPlayse(Dictionary<string, string> attributes)
@@ -85,9 +85,9 @@ public class SoundManager : MonoBehaviour
 			}
 			else if (keyValuePair.Key == "volume")
 			{
-				volume = Mathf.Clamp(float.Parse(keyValuePair.Value), 0f, 100f);
+				volume = Mathf.Clamp(float.Parse(keyValuePair.Value), 0f, VOL_MAX_SCR);
 			}
 		}
-		AudioManager.gi().Play2DSE(storage, volume / 100f, delay);
+		AudioManager.gi().Play2DSE(storage, volume / VOL_MAX_SCR, delay);
 	}
 }

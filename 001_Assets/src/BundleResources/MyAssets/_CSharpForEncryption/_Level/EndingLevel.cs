@@ -15,7 +15,7 @@ class EndingLevel : TransCacheBehaviour, INovelEventer
 	public StartGate[] mpStartGates;
     public Transform mpCameraPosParent;
     private Dictionary<string, Transform> mpCameraPoses = new Dictionary<string, Transform>();
-    private NGUIComponent mWhileBack = null;
+    private NGUIComponent mWhiteBack = null;
 
     #region EmiColor
     private Color mEmiColor0;
@@ -100,7 +100,7 @@ class EndingLevel : TransCacheBehaviour, INovelEventer
 
 		mpDemoPlayer.enabled = false;
 		// 本来の歩くポーズはAnimatorなので、片足立ちポーズもanimatorで行う
-		mpPlayerAnimator.SetInteger("AnimIdx", 3);
+		mpPlayerAnimator.SetInteger("AnimIdx", (int)PlayerDefine.Idx.OneLeg);
 
         MainCamera.gi().SetAimPosRot(new Vector3(66.4f,195.8f,-171.2f),Quaternion.Euler(17.41052f,-18.04358f,0.4089162f));
 
@@ -139,9 +139,9 @@ class EndingLevel : TransCacheBehaviour, INovelEventer
 
     void OnDestroy()
     {
-        if (mWhileBack)
+        if (mWhiteBack)
         {
-            mWhileBack.SetHiddenPosition();
+            mWhiteBack.SetHiddenPosition();
         }
 
         ResetGoalPowerEffect();
@@ -155,10 +155,10 @@ class EndingLevel : TransCacheBehaviour, INovelEventer
     {
         string pos = attributes["pos"];
 
-        Transform mpCamPos = mpCameraPoses[pos];
+        Transform camPos = mpCameraPoses[pos];
 
         float lerp = MainCamera.gi().GetCameraLerp();
-        MainCamera.gi().SetAimPosRot(mpCamPos.position, mpCamPos.rotation);
+        MainCamera.gi().SetAimPosRot(camPos.position, camPos.rotation);
         MainCamera.gi().SetCameraLerp(1f);
         yield return MainCamera.gi().WaitForStable();
         MainCamera.gi().SetCameraLerp(lerp);
@@ -208,9 +208,9 @@ class EndingLevel : TransCacheBehaviour, INovelEventer
     public IEnumerator    OnEvent_Backwhite(Dictionary attributes)
     {
         var panel = Global.gi().GetNovelPanel();
-        mWhileBack = panel.Find("MessagePanel/WhiteBack").GetComponent<NGUIComponent>();
-        mWhileBack.SetVisible(true);
-        yield return mWhileBack.WaitForEased();
+        mWhiteBack = panel.Find("MessagePanel/WhiteBack").GetComponent<NGUIComponent>();
+        mWhiteBack.SetVisible(true);
+        yield return mWhiteBack.WaitForEased();
 	}
 	public IEnumerator OnEvent_Loadnext(Dictionary attributes)
 	{
