@@ -236,8 +236,7 @@ public class ShutterUIPanel : MenuPanel
                     }
                 }
 
-                Gimmick targetG = mpNeighborGimmicks[mCornerInd];
-                bool isCan = targetG.IsCanGrab();
+                bool isCan = mpNeighborGimmicks[mCornerInd].IsCanGrab();
                 Vector3 vo = vi;
                 float m = vo.magnitude;
                 if (isCan)
@@ -292,8 +291,7 @@ public class ShutterUIPanel : MenuPanel
                         if (c && mCornerButtonTran.Contains(c.transform))
                         {
                             mIsCornerHover = true;
-                            int ind = mCornerButtonTran.IndexOf(c.transform);
-                            mCornerInd = ind;
+                            mCornerInd = mCornerButtonTran.IndexOf(c.transform);
                             if (PlayerController.gi().IsPlayerState(PlayerController.ePlayerState.Idle))
                             {
                                 mCornerButtons[mCornerInd].hand.enabled = true;

@@ -22,7 +22,7 @@ public class EffectCached : MonoBehaviour
 		EffectCached effect = pool.Find(x => x && !x.gameObject.activeSelf);
 		if (!effect)
 		{
-			var go = (GameObject)Instantiate(origin);
+			var go = Instantiate(origin);
 			effect = go.GetComponent<EffectCached>();
 			if (!effect) effect = go.AddComponent<EffectCached>();
 			effect.mParticle = go.GetComponent<ParticleSystem>();

@@ -69,7 +69,7 @@ public class EffectManager : MonoBehaviour {
 	public GameObject Set2DByTexture(Texture2D tex,Vector3 pos,float scale=1.0f)
 	{
 		GameObject root = (GameObject)Instantiate( Resources.Load( "Prefab/UI/UITexture" ) );
-		Transform panel = Global.gi().GetNovelPanel().transform;
+		Transform panel = Global.gi().GetNovelPanel();
 		
 		UITexture texture = root.GetComponent<UITexture>();
 		texture.mainTexture = tex;
@@ -83,7 +83,7 @@ public class EffectManager : MonoBehaviour {
 	public GameObject Shot2DByTexture(Texture2D tex,Vector3 pos,int life )
 	{
 		GameObject effect = Shot2D(Resources.Load<GameObject>("Prefab/Effect/TextureEffect"), pos);
-		GameObject texture = (GameObject)effect.transform.Find("Texture").gameObject;
+		GameObject texture = effect.transform.Find("Texture").gameObject;
 		texture.GetComponent<UITexture>().mainTexture = tex;
 		texture.transform.localScale = new Vector3( tex.width, tex.height, 1 );
 		
@@ -100,7 +100,7 @@ public class EffectManager : MonoBehaviour {
 	public GameObject Shot2DLabel(string str,Vector3 pos,int life = -1,float size = 20)
 	{
 		GameObject effect = Shot2D(Resources.Load<GameObject>("Prefab/Effect/LabelEffect"), pos);
-		GameObject label = (GameObject)effect.transform.FindChild("Label").gameObject;
+		GameObject label = effect.transform.FindChild("Label").gameObject;
 		label.GetComponent<UILabel>().text = str;
 		
 		if( life > 0 )
@@ -116,7 +116,7 @@ public class EffectManager : MonoBehaviour {
 	public GameObject Shot3DLabel(string str,Vector3 pos,Quaternion rot,int life = -1)
 	{
 		GameObject effect = Shot(Resources.Load<GameObject>("Prefab/Effect/LabelEffect"), pos, rot);
-		GameObject label = (GameObject)effect.transform.FindChild("Label").gameObject;
+		GameObject label = effect.transform.FindChild("Label").gameObject;
 		label.GetComponent<UILabel>().text = str;
 		
 		if( life > 0 )

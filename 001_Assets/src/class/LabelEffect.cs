@@ -5,18 +5,18 @@ public class LabelEffect : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 	
-		AnimationClip ARTnewClip = new AnimationClip();
-		ARTnewClip.legacy = true;
+		AnimationClip newClip = new AnimationClip();
+		newClip.legacy = true;
 
 		AnimationCurve yCurve = new AnimationCurve();
 		yCurve.AddKey(0.0F, -1.0F);
 		yCurve.AddKey(0.3F, 0.0F);
-		ARTnewClip.SetCurve("Label", typeof(Transform), "localPosition.y", yCurve );
+		newClip.SetCurve("Label", typeof(Transform), "localPosition.y", yCurve );
 		
-		ARTnewClip.wrapMode = WrapMode.ClampForever;
+		newClip.wrapMode = WrapMode.ClampForever;
 		
 		gameObject.AddComponent(typeof(Animation));
-		GetComponent<Animation>().AddClip(ARTnewClip,"clip");
+		GetComponent<Animation>().AddClip(newClip,"clip");
 
 		GetComponent<Animation>().Play( "clip" );
 

@@ -45,8 +45,6 @@ public class KanbanDialogPanel : MenuPanel
 
 	public void SetupAsKanban()
 	{
-		Transform dialog = this.transform;
-
-		dialog.Find("Message").gameObject.SetActive(true);
+		this.transform.Find("Message").gameObject.SetActive(true);
 	}
 }

@@ -41,10 +41,8 @@ public class KanbanMuseumPanel : YieldSelectPanel
 	{
 		bool isViewKanban = Global.gi().IsReadKanban( idx );
 		string message;
-		TextAsset text;
 		if( isViewKanban ) {
-			text = Global.gi().LoadKanbanText( idx );
-			message = text.text;
+			message = Global.gi().LoadKanbanText( idx ).text;
 		}
 		else {
 			message = "???";

@@ -80,7 +80,7 @@ public class GameUIPanel : MenuPanel, IUseToggleDebug
 			//ゲーム内Button類
 			int x=320*Screen.width/Screen.height-32;
 			
-			SoldanexVec.localX( ( this.mLevelLabel	.transform ), (int)  x);
+			SoldanexVec.localX( ( this.mLevelLabel	.transform ), x);
 			
 			SoldanexVec.localX(	this.mFocusButton,	( float)  x);
 			SoldanexVec.localX(	this.mLookButton,	( float)  x);
@@ -142,8 +142,8 @@ public class GameUIPanel : MenuPanel, IUseToggleDebug
 	
 	void Start()
 	{
-		int item = StageManager.gi().GetLevelId()-1;
-		this.mLevelLabel.text = StageList.GetStageViewName(item);
+		int stageIdx = StageManager.gi().GetLevelId()-1;
+		this.mLevelLabel.text = StageList.GetStageViewName(stageIdx);
         this.mpPlayer = PlayerController.gi();
 	}
 
@@ -156,16 +156,15 @@ public class GameUIPanel : MenuPanel, IUseToggleDebug
 		if( MyInput.gi().IsTwoTouch() ) {
             Vector2 delta = MyInput.gi().GetPanMoveNormalized();
             float nowPinch = MyInput.gi().GetPinchRate();
-            float deltaPinch = nowPinch;
 
             if( MainCamera.gi().IsFocusPoint() || MainCamera.gi().GetFocusMode() == MainCamera.eFocusMode.eOverLook ) {
-                MainCamera.gi().Zoom(deltaPinch);
+                MainCamera.gi().Zoom(nowPinch);
                 MainCamera.gi().Pan(delta);
             }
             else {
-                MainCamera.gi().Zoom(deltaPinch);
-                float sqrLen = Mathf.Abs(nowPinch - 1f);
-                if( delta.sqrMagnitude > sqrLen*sqrLen ) {
+                MainCamera.gi().Zoom(nowPinch);
+                float pinchLen = Mathf.Abs(nowPinch - 1f);
+                if( delta.sqrMagnitude > pinchLen*pinchLen ) {
                     MainCamera.gi().Pan(delta);
                 }
             }
@@ -221,8 +220,7 @@ public class GameUIPanel : MenuPanel, IUseToggleDebug
                 if( this.mpWillRoute != null ) {
                     if( !handledByUI && !MyInput.gi().IsTwoTouch() ) {
 						if( Debug.isDebugBuild && MyInput.IsKeyShift() ) {
-							Vector3 position = PlayerController.GetPlaneLandedPosition( this.mpWillRoute[ this.mpWillRoute.Count - 1 ] );
-							mpPlayer.transform.position = position;
+							mpPlayer.transform.position = PlayerController.GetPlaneLandedPosition( this.mpWillRoute[ this.mpWillRoute.Count - 1 ] );
 							mpPlayer.UpdateGroundedPlane();
 							mpPlayer.RefleshNeighberGimmicks( mpPlayer.GetGroundedPlane() );
 						}
@@ -415,8 +413,8 @@ public class GameUIPanel : MenuPanel, IUseToggleDebug
 
 		//影落とす
 		if( isQualityGrEqVeryHigh ) {
-			Light mLightWms01987_1 = this.transform.parent.Find("DownLight").GetComponent<Light>();
-            mLightWms01987_1.shadows = LightShadows.Hard;
+			Light downLight = this.transform.parent.Find("DownLight").GetComponent<Light>();
+            downLight.shadows = LightShadows.Hard;
         }
 
         if( skin == eStageSkin.eSecond ) {
@@ -429,18 +427,18 @@ public class GameUIPanel : MenuPanel, IUseToggleDebug
 				this.mIsTowerInMaterialCtrl = true;
 			}
 			Color32 colorGrass = SoldanexColor.GetFromHex32(0xFFA085FF);
-			Light mLightWms01987_1 = this.transform.parent.Find("DownLight").GetComponent<Light>();
-			mLightWms01987_1.color = colorGrass;
-			mLightWms01987_1.intensity = 0.8f;
-			Light mLightWms01987_2 = this.transform.parent.Find("UpLight").GetComponent<Light>();
-			mLightWms01987_2.gameObject.SetActive(true);
-			mLightWms01987_2.color = colorGrass;
-			mLightWms01987_2.intensity = 4f;
+			Light downLight = this.transform.parent.Find("DownLight").GetComponent<Light>();
+			downLight.color = colorGrass;
+			downLight.intensity = 0.8f;
+			Light upLight = this.transform.parent.Find("UpLight").GetComponent<Light>();
+			upLight.gameObject.SetActive(true);
+			upLight.color = colorGrass;
+			upLight.intensity = 4f;
         }
         else if( skin == eStageSkin.eThird ) {
 			if( isQualityGrEqVeryHigh ) {
-				Transform mLD = this.transform.parent.Find( "LightUp" );
-				mLD.gameObject.SetActive(true);
+				Transform lightUp = this.transform.parent.Find( "LightUp" );
+				lightUp.gameObject.SetActive(true);
 			}
 			else {
 				this.mTowerInAddColor0 = SoldanexColor.GetFromHex32(0x418CF5FF);
@@ -448,18 +446,17 @@ public class GameUIPanel : MenuPanel, IUseToggleDebug
 				this.mIsTowerInMaterialCtrl = true;
 			}
 			Color32 colorBlack = SoldanexColor.GetFromHex32(0x6AD3FF);
-			Light mLightWms01987_1 = this.transform.parent.Find("DownLight").GetComponent<Light>();
-			mLightWms01987_1.color = colorBlack;
-			mLightWms01987_1.intensity = 1f;
+			Light downLight = this.transform.parent.Find("DownLight").GetComponent<Light>();
+			downLight.color = colorBlack;
+			downLight.intensity = 1f;
 
-			Light mLightWms01987_2 = this.transform.parent.Find("UpLight").GetComponent<Light>();
-			mLightWms01987_2.gameObject.SetActive(true);
-			mLightWms01987_2.color = colorBlack;
-			mLightWms01987_2.intensity = 2.5f;
+			Light upLight = this.transform.parent.Find("UpLight").GetComponent<Light>();
+			upLight.gameObject.SetActive(true);
+			upLight.color = colorBlack;
+			upLight.intensity = 2.5f;
         }
 		else if( skin == eStageSkin.eForth ) {
-            Transform towerIn = this.mTowerIn.transform;
-            towerIn.gameObject.SetActive(false);
+            this.mTowerIn.gameObject.SetActive(false);
 		}
 		else {
 			this.mTowerInAddColor0 = Color.black;

@@ -11,9 +11,9 @@ public class HowToPanel : MenuPanel
 	[SerializeField] HowToDetailPanel mHowToDetail;
 	public override bool InitCacheField()
 	{
-		this.mIcons = new UISprite[15];
-		this.mLabels = new UILabel[15];
-		this.mButtons = new Transform[15];
+		this.mIcons = new UISprite[(int)TutorialItem.Count];
+		this.mLabels = new UILabel[(int)TutorialItem.Count];
+		this.mButtons = new Transform[(int)TutorialItem.Count];
 		for( int i=0; i<this.mLabels.Length; i++ ) {
 			this.mLabels[i] = this.transform.Find( "ScrollView/UIGrid/Tutorial"+i+"/Label" ).GetComponent<UILabel>();
 			this.mIcons[i] = this.transform.Find( "ScrollView/UIGrid/Tutorial"+i+"/Icon" ).GetComponent<UISprite>();
@@ -88,7 +88,7 @@ public class HowToPanel : MenuPanel
 				string suffix;
 				if( SoldanexStr.TryGetSuffix( button.transform.parent.name, "Tutorial", out suffix ) ) {
 					int idx;
-					bool isOk = int.TryParse( suffix, out idx);
+					int.TryParse( suffix, out idx);
 					AudioManager.gi().PlayDecideSE();
 					StartCoroutine( this.ShowDetail_IE(idx) );
 				}
