@@ -257,8 +257,8 @@ public class Global : MonoBehaviour {
 
 		if(Debug.isDebugBuild) {
 			var debugObjs = InterfaceHelper.FindObjects<IUseToggleDebug>(false);
-			foreach(var verTile in debugObjs) {
-				verTile.SetDebugMode(mIsDebugDraw);
+			foreach(var debugObj in debugObjs) {
+				debugObj.SetDebugMode(mIsDebugDraw);
 			}
 		}
 	}
@@ -672,8 +672,7 @@ public class Global : MonoBehaviour {
 
 	//---
 	public void SetTooltipPanel(GameObject panel) {
-		var mousePos = Input.mousePosition;
-		SetTooltipPanel(panel, mousePos);
+		SetTooltipPanel(panel, Input.mousePosition);
 	}
 	public void SetTooltipPanel(GameObject panel, Vector3 fromScreenPos, eAlignH alignH = eAlignH.eAuto, eAlignV alignV = eAlignV.eAuto) {
 		// クリックの外側にパネルを展開する
@@ -767,8 +766,7 @@ public class Global : MonoBehaviour {
 		return mKanbanNum;
 	}
 	public string GetKanbanStageName(int kanban_idx) {
-		string stage_name = mKanbanIdxToStageNames[kanban_idx];
-		return stage_name;
+		return mKanbanIdxToStageNames[kanban_idx];
 	}
 
 	// 看板!!!!!(stage_name)!!!!! ※単体ステージ用USE_STAGE_NAME
@@ -956,14 +954,14 @@ public class Global : MonoBehaviour {
 
 	// 収集率：クリアレベル
 	public int CalcClearLevelNum() {
-		var viewNum = 0;
-		var ma = StageList.GetProductStageNum();
-		for (int i = 0; i < ma; ++i) {
+		var clearNum = 0;
+		var stage_num = StageList.GetProductStageNum();
+		for (int i = 0; i < stage_num; ++i) {
 			if(saveData.IsClearLevel(i)) {
-				viewNum ++;
+				clearNum ++;
 			}
 		}
-		return viewNum;
+		return clearNum;
 	}
 
 	public bool IsDebugPrint() {
@@ -977,7 +975,7 @@ public class Global : MonoBehaviour {
 		msg += string.Format ("収集率 パピルス:{0}/{1}, 石碑:{2}/{3}, ムービー:{4}/{5}, {6}/{7}階層クリア",
 			gi ().CalcPapyrusHasCount (), Papyrus.GetPapyrusTotalSize (),
 			gi ().CalcKanbanHasCount (), gi ().GetKanbanNum (),
-			gi ().CalcMovieViewNum (), 3,
+			gi ().CalcMovieViewNum (), gi ().GetMovieNum (),
 			gi ().CalcClearLevelNum (), max_level_idx + 1);
 		Share (msg);
 	}
@@ -1003,7 +1001,7 @@ public class Global : MonoBehaviour {
 	}
 	// 解放されているもっとも進んだレベル
 	public int CalcOpenMaxLevelIdx() {
-		int total_num = 0;
+		int max_idx = 0;
 		
 		for (int i = 0; i < StageList.GetProductStageNum(); i++) {
 			var stage_id = StageList.GetStageID(i);
@@ -1014,11 +1012,11 @@ public class Global : MonoBehaviour {
 				isOpen |= gi().saveData.IsClearOrSkipped(pre_stage_id);
 			}
 			if (isOpen) {
-				total_num = i;
+				max_idx = i;
 			} else {
 				break;
 			}
 		}
-		return total_num;
+		return max_idx;
 	}
 }

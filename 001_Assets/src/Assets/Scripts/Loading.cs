@@ -15,7 +15,7 @@ public class Loading : MonoBehaviour
 
 	private int mCount;
 
-	private int mState;
+	private State mState;
 
 	private int mEaseTimeOut;
 
@@ -30,29 +30,29 @@ public class Loading : MonoBehaviour
 		color.a = 0f;
 		base.GetComponent<UITexture>().color = color;
 		this.mCount = 0;
-		this.mState = 0;
-		this.SetEaseTime(30, 30);
+		this.mState = State.eLoading;
+		this.SetEaseTime(cEaseDefault, cEaseDefault);
 	}
 
 	private void Update()
 	{
-		if (this.mState == 0)
+		if (this.mState == State.eLoading)
 		{
-			int fadeFramesIn = this.mEaseTimeIn - 3;
+			int fadeFramesIn = this.mEaseTimeIn - cEaseMin;
 			if (this.mCount <= this.mEaseTimeIn)
 			{
 				UnityEngine.Color color = base.GetComponent<UITexture>().color;
-				color.a = Mathf.Clamp((float)(this.mCount + 1) / (float)fadeFramesIn, 0f, 1f);
+				color.a = Mathf.Clamp((float)(this.mCount + 1) / fadeFramesIn, 0f, 1f);
 				base.GetComponent<UITexture>().color = color;
 			}
 		}
-		else if (this.mState == 1)
+		else if (this.mState == State.eEndLoad)
 		{
-			int fadeFramesOut = this.mEaseTimeOut - 3;
+			int fadeFramesOut = this.mEaseTimeOut - cEaseMin;
 			if (this.mCount <= this.mEaseTimeOut)
 			{
 				UnityEngine.Color color2 = base.GetComponent<UITexture>().color;
-				color2.a = Mathf.Clamp((float)(fadeFramesOut - this.mCount) / (float)fadeFramesOut, 0f, 1f);
+				color2.a = Mathf.Clamp((float)(fadeFramesOut - this.mCount) / fadeFramesOut, 0f, 1f);
 				base.GetComponent<UITexture>().color = color2;
 			}
 			if (this.mCount == this.mEaseTimeOut)
@@ -65,32 +65,32 @@ public class Loading : MonoBehaviour
 
 	public void SetEaseTime(int easeFrameIn, int easeFrameOut)
 	{
-		if (easeFrameIn > 3)
+		if (easeFrameIn > cEaseMin)
 		{
 			this.mEaseTimeIn = easeFrameIn;
 		}
 		else
 		{
-			this.mEaseTimeIn = 30;
+			this.mEaseTimeIn = cEaseDefault;
 		}
-		if (easeFrameOut > 3)
+		if (easeFrameOut > cEaseMin)
 		{
 			this.mEaseTimeOut = easeFrameOut;
 		}
 		else
 		{
-			this.mEaseTimeOut = 30;
+			this.mEaseTimeOut = cEaseDefault;
 		}
 	}
 
 	public void LoadEnd()
 	{
 		this.mCount = 0;
-		this.mState = 1;
+		this.mState = State.eEndLoad;
 	}
 
 	public bool IsLoadViewReady()
 	{
-		return this.mState == 0 && this.mCount >= this.mEaseTimeIn;
+		return this.mState == State.eLoading && this.mCount >= this.mEaseTimeIn;
 	}
 }

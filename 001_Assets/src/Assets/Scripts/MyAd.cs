@@ -18,7 +18,7 @@ public class MyAd : MonoBehaviour {
 			
 		mBanner = new BannerView (adUnitId, AdSize.Banner, AdPosition.Top);
 		AdRequest.Builder builder = new AdRequest.Builder ();
-		AdRequest request = builder.AddTestDevice ("SIMULATOR")
+		AdRequest request = builder.AddTestDevice (AdRequest.TestDeviceSimulator)
 				.AddTestDevice("YOUR_TEST_DEVICE_ID")
 				.Build ();
 		mBanner.LoadAd (request);

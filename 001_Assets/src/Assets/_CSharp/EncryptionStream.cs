@@ -23,7 +23,7 @@ public class EncryptionStream : Stream
 		{
 			for (int i = offset; i < offset + readCount; i++)
 			{
-				buffer[i] = (byte)((int)buffer[i] ^ KEY);
+				buffer[i] = (byte)(buffer[i] ^ KEY);
 			}
 		}
 		return readCount;
@@ -36,7 +36,7 @@ public class EncryptionStream : Stream
 		{
 			for (int i = offset; i < offset + count; i++)
 			{
-				data[i - offset] = (byte)((int)buffer[i] ^ KEY);
+				data[i - offset] = (byte)(buffer[i] ^ KEY);
 			}
 		}
 		stream.Write(data, 0, count);

@@ -149,7 +149,7 @@ public class SaveData {
             {
 				ret.EnableItem((eStoreItem)i);
             }
-            for (int i = 0; i < 15; ++i)
+            for (int i = 0; i < (int)TutorialItem.Count; ++i)
             {
                 ret.SuccessTutorial((TutorialItem)i);
             }
@@ -162,8 +162,7 @@ public class SaveData {
 		} else
 		if (name=="Init")
 		{
-			SaveData ret = new SaveData();
-			return ret;
+			return new SaveData();
 		}
 		return null;
 	}
@@ -258,8 +257,7 @@ public class Settings
 
     public static eQualityLevel CalcQualityLevelFromRate(float rate)
     {
-        eQualityLevel level = (eQualityLevel)Mathf.RoundToInt(rate * (cQualityUseNum-1));
-        return level;
+        return (eQualityLevel)Mathf.RoundToInt(rate * (cQualityUseNum-1));
     }
 
 	public void SetQualityLevel(eQualityLevel level)

@@ -10,12 +10,12 @@ public class TooltipPanel : MenuPanel
         label.text = message;
 
         float   lblSizeH = label.localSize.y;
-        float   e = lblSizeH   + 40; // 40がフチ
-        float   b_h = e + 60; // タイトル
+        float   messageBackHeight = lblSizeH   + 40; // 40がフチ
+        float   b_h = messageBackHeight + 60; // タイトル
         float   b_y1 = b_h / 2 - 25;
         float   b_y2 = b_h / 2 - 50;
 
-        transform.FindChild("Message/Back").GetComponent<UISprite>().height = (int)e;
+        transform.FindChild("Message/Back").GetComponent<UISprite>().height = (int)messageBackHeight;
         transform.FindChild("Back").          GetComponent<UISprite>().height = (int)b_h;
 
         SoldanexVec.localY( transform.FindChild("Header"),  b_y1);

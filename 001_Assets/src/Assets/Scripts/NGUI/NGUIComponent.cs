@@ -58,10 +58,10 @@ public class NGUIComponent : MonoBehaviour
 			this.SaveTruePosition();
 			this.SetHiddenPosition();
 		}
-		Transform transform = base.transform.FindChild("Back");
-		if (transform)
+		Transform back = base.transform.FindChild("Back");
+		if (back)
 		{
-			this.mBackTrueScale = transform.localScale;
+			this.mBackTrueScale = back.localScale;
 		}
 		else
 		{
@@ -70,8 +70,7 @@ public class NGUIComponent : MonoBehaviour
 		this.mHoverTrueScales = new Vector3[this.mHoverScaleBacks.Length];
 		for (int i = 0; i < this.mHoverTrueScales.Length; i++)
 		{
-			Vector3 localScale = this.mHoverScaleBacks[i].localScale;
-			this.mHoverTrueScales[i] = localScale;
+			this.mHoverTrueScales[i] = this.mHoverScaleBacks[i].localScale;
 		}
 	}
 
@@ -107,9 +106,9 @@ public class NGUIComponent : MonoBehaviour
 			Global.gi().NotifyUIEaseTime(this.mShiftTime + this.mEaseTime);
 			if (this.mRelativeHiddenScale != Vector3.one || this.mRelativeHiddenPosition != Vector3.zero)
 			{
-				AnimationClip easePosScaleClip = SoldanexAnim.GetEasePosScaleClip(this.mTruePosition, this.mTruePosition + this.mRelativeHiddenPosition, this.mTrueScale, Vector3.Scale(this.mTrueScale, this.mRelativeHiddenScale), this.mShiftTime, this.mEaseTime);
-				base.GetComponent<Animation>().AddClip(easePosScaleClip, "easeOut");
-				base.GetComponent<Animation>().clip = easePosScaleClip;
+				AnimationClip easeOutClip = SoldanexAnim.GetEasePosScaleClip(this.mTruePosition, this.mTruePosition + this.mRelativeHiddenPosition, this.mTrueScale, Vector3.Scale(this.mTrueScale, this.mRelativeHiddenScale), this.mShiftTime, this.mEaseTime);
+				base.GetComponent<Animation>().AddClip(easeOutClip, "easeOut");
+				base.GetComponent<Animation>().clip = easeOutClip;
 				base.GetComponent<Animation>().Play("easeOut", PlayMode.StopAll);
 			}
 			if (this.mHiddenAlpha < 0.99f)
@@ -121,7 +120,7 @@ public class NGUIComponent : MonoBehaviour
 		}
 		else if (!this.mIsVisible && visible)
 		{
-			if (this.mShiftTime + this.mEaseTime < 1f / (float)Application.targetFrameRate)
+			if (this.mShiftTime + this.mEaseTime < 1f / Application.targetFrameRate)
 			{
 				base.transform.localPosition = this.mTruePosition;
 				base.transform.localScale = this.mTrueScale;
@@ -131,13 +130,13 @@ public class NGUIComponent : MonoBehaviour
 				Global.gi().NotifyUIEaseTime(this.mShiftTime + this.mEaseTime);
 				if (this.mRelativeHiddenScale != Vector3.one || this.mRelativeHiddenPosition != Vector3.zero)
 				{
-					AnimationClip easePosScaleClip2 = SoldanexAnim.GetEasePosScaleClip(this.mTruePosition + this.mRelativeHiddenPosition, this.mTruePosition, Vector3.Scale(this.mTrueScale, this.mRelativeHiddenScale), this.mTrueScale, this.mShiftTime, this.mEaseTime);
+					AnimationClip easeInClip = SoldanexAnim.GetEasePosScaleClip(this.mTruePosition + this.mRelativeHiddenPosition, this.mTruePosition, Vector3.Scale(this.mTrueScale, this.mRelativeHiddenScale), this.mTrueScale, this.mShiftTime, this.mEaseTime);
 					if (!base.gameObject.GetComponent<Animation>())
 					{
 						base.gameObject.AddComponent<Animation>();
 					}
-					base.GetComponent<Animation>().AddClip(easePosScaleClip2, "easeIn");
-					base.GetComponent<Animation>().clip = easePosScaleClip2;
+					base.GetComponent<Animation>().AddClip(easeInClip, "easeIn");
+					base.GetComponent<Animation>().clip = easeInClip;
 					base.GetComponent<Animation>().Play("easeIn", PlayMode.StopAll);
 				}
 			}
@@ -159,9 +158,9 @@ public class NGUIComponent : MonoBehaviour
 	{
 		this.mTruePosition = base.transform.localPosition;
 		this.mTrueScale = base.transform.localScale;
-		foreach (Transform transform in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			transform.gameObject.SendMessage("SaveTruePosition", SendMessageOptions.DontRequireReceiver);
+			child.gameObject.SendMessage("SaveTruePosition", SendMessageOptions.DontRequireReceiver);
 		}
 	}
 
@@ -170,7 +169,7 @@ public class NGUIComponent : MonoBehaviour
 		base.transform.localPosition = this.mTruePosition + this.mRelativeHiddenPosition;
 		base.transform.localScale = Vector3.Scale(this.mTrueScale, this.mRelativeHiddenScale);
 		this.mIsVisible = false;
-		if ((double)this.mHiddenAlpha < 0.99)
+		if (this.mHiddenAlpha < 0.99f)
 		{
 			if (base.gameObject.GetComponent<UIWidget>())
 			{
@@ -193,11 +192,11 @@ public class NGUIComponent : MonoBehaviour
 			base.gameObject.SendMessage("OnSelect", hover, SendMessageOptions.DontRequireReceiver);
 			base.GetComponent<UIInput>().isSelected = hover;
 		}
-		Transform transform = base.transform.FindChild("Back");
-		if (transform)
+		Transform back = base.transform.FindChild("Back");
+		if (back)
 		{
-			transform.gameObject.SendMessage("MarkAsChanged", SendMessageOptions.DontRequireReceiver);
-			transform.localScale = this.mBackTrueScale * ((!hover) ? 1f : 1.1f);
+			back.gameObject.SendMessage("MarkAsChanged", SendMessageOptions.DontRequireReceiver);
+			back.localScale = this.mBackTrueScale * ((!hover) ? 1f : 1.1f);
 		}
 		for (int i = 0; i < this.mHoverScaleBacks.Length; i++)
 		{

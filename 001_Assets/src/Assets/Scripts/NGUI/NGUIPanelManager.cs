@@ -39,18 +39,18 @@ public partial class NGUIPanelManager : NGUIComponent
 
 	public void SetBackVisible(bool visible)
 	{
-		foreach (Transform transform in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			if (transform.gameObject.name == "Back")
+			if (child.gameObject.name == "Back")
 			{
-				NGUIComponent component = transform.gameObject.GetComponent<NGUIComponent>();
+				NGUIComponent component = child.gameObject.GetComponent<NGUIComponent>();
 				if (component)
 				{
 					component.SetVisible(visible);
 				}
 				else
 				{
-					transform.gameObject.SendMessage("SetVisible", visible, SendMessageOptions.DontRequireReceiver);
+					child.gameObject.SendMessage("SetVisible", visible, SendMessageOptions.DontRequireReceiver);
 				}
 			}
 		}

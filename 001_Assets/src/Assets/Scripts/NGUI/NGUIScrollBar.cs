@@ -56,7 +56,7 @@ public class NGUIScrollBar : NGUIComponent
 		if (Input.GetButton("Horizontal"))
 		{
 			this.mHold++;
-			float delta = Input.GetAxisRaw("Horizontal") * (float)this.mHold * 0.005f;
+			float delta = Input.GetAxisRaw("Horizontal") * this.mHold * 0.005f;
 			base.GetComponent<UIScrollBar>().barSize += delta;
 			base.transform.parent.SendMessage("OnChange", base.gameObject, SendMessageOptions.DontRequireReceiver);
 		}
@@ -69,10 +69,10 @@ public class NGUIScrollBar : NGUIComponent
 
 	private void RedrawLabel()
 	{
-		Transform transform = base.transform.FindChild("Label");
-		if (transform && transform.gameObject.GetComponent<UILabel>())
+		Transform label = base.transform.FindChild("Label");
+		if (label && label.gameObject.GetComponent<UILabel>())
 		{
-			transform.gameObject.GetComponent<UILabel>().text = this.mValue.ToString();
+			label.gameObject.GetComponent<UILabel>().text = this.mValue.ToString();
 		}
 	}
 }
